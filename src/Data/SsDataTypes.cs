@@ -1,3 +1,5 @@
+using MelnoLia.Controls.Query;
+
 namespace MelnoLia.Controls.Data;
 
 /// <summary>
@@ -61,4 +63,4 @@ public sealed record SsQuery(
 /// <summary>
 /// A page of items plus the total matching count — the universal page result of a data provider.
 /// </summary>
-public sealed record SsDataPage<TItem>(IReadOnlyList<TItem> Items, int TotalCount);
+public sealed record SsDataPage<TItem>(IReadOnlyList<TItem> Items, int TotalCount, IReadOnlyList<SsQueryIssue>? Issues = null);

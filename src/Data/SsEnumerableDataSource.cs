@@ -16,7 +16,7 @@ namespace MelnoLia.Controls.Data;
 /// It resolves the query's column keys through the supplied <see cref="SsListDefinition"/>'s <c>ValueAccessor</c>s
 /// (and coerces the raw filter values toward each column's declared <c>ValueType</c>), so it must be given the same
 /// column source that renders the list. A key the source doesn't recognize is reported as an issue and the filter
-/// or sort is left out. The <c>Like</c> operator is supported only on string columns.
+/// or sort is left out. The <c>Contains</c> operator is supported only on string columns.
 /// </summary>
 public sealed class SsEnumerableDataSource<TItem> : ISsDataSource<TItem>
 {
@@ -130,12 +130,12 @@ public sealed class SsEnumerableDataSource<TItem> : ISsDataSource<TItem>
         // The key matched without matching the canonical key, so it was found through FormerKeys.
         // The query still runs, and the issue tells the caller the current key.
         if (!string.Equals(target.Key, key, StringComparison.OrdinalIgnoreCase))
-            issues.Add(new SsQueryIssue(key, part, SsQueryIssueKind.FormerKey, target.Key));
+            issues.Add(new SsQueryIssue(key, part, SsQueryIssueKind.Renamed, target.Key));
         return target;
     }
 
     // Build the filter's predicate against the column's accessor. Returns null and records an issue if the filter can
-    // never match (unsupported Like, or an uncoercible value). The compiled expression covers the common value
+    // never match (unsupported Contains, or an uncoercible value). The compiled expression covers the common value
     // types (string/numeric/bool/DateTime/enum); an operator the type can't build is reported as an invalid value.
     private static Func<object?, bool>? BuildPredicate(Target target, SsFilter filter, List<SsQueryIssue> issues)
     {
@@ -164,7 +164,7 @@ public sealed class SsEnumerableDataSource<TItem> : ISsDataSource<TItem>
             return null;
         }
 
-        if (filter.Operator == SsFilterOperator.Like)
+        if (filter.Operator == SsFilterOperator.Contains)
         {
             if (type != typeof(string))
             {
@@ -172,7 +172,7 @@ public sealed class SsEnumerableDataSource<TItem> : ISsDataSource<TItem>
                 return null;
             }
 
-            // A null Like value becomes "", and every string contains "", so all non-null strings
+            // A null Contains value becomes "", and every string contains "", so all non-null strings
             // match.
             var needle = filter.Value?.ToString() ?? "";
             return value => value is string s && s.Contains(needle, StringComparison.OrdinalIgnoreCase);
@@ -195,12 +195,12 @@ public sealed class SsEnumerableDataSource<TItem> : ISsDataSource<TItem>
 
         Expression body = filter.Operator switch
         {
-            SsFilterOperator.Eq => Expression.Equal(extracted, constant),
-            SsFilterOperator.Ne => Expression.NotEqual(extracted, constant),
-            SsFilterOperator.Gt => Expression.GreaterThan(extracted, constant),
-            SsFilterOperator.Ge => Expression.GreaterThanOrEqual(extracted, constant),
-            SsFilterOperator.Lt => Expression.LessThan(extracted, constant),
-            SsFilterOperator.Le => Expression.LessThanOrEqual(extracted, constant),
+            SsFilterOperator.Equals => Expression.Equal(extracted, constant),
+            SsFilterOperator.NotEquals => Expression.NotEqual(extracted, constant),
+            SsFilterOperator.GreaterThan => Expression.GreaterThan(extracted, constant),
+            SsFilterOperator.GreaterOrEqual => Expression.GreaterThanOrEqual(extracted, constant),
+            SsFilterOperator.LessThan => Expression.LessThan(extracted, constant),
+            SsFilterOperator.LessOrEqual => Expression.LessThanOrEqual(extracted, constant),
             _ => Expression.Equal(extracted, constant),
         };
 

@@ -21,6 +21,9 @@ public static class ServiceCollectionExtensions
         // Singleton plugin registry
         services.AddSingleton<Services.PluginRegistry>();
 
+        // Singleton column-definition cache for DynamicList
+        services.AddSingleton<Services.ViewDefinitionCache>();
+
         // Scoped context-menu service
         services.AddScoped<Services.SilverContextMenu>();
 

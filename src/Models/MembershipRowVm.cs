@@ -1,5 +1,3 @@
-using MelnoLia.Controls.Query.Enums;
-
 namespace MelnoLia.Controls.Models;
 
 /// <summary>View model for a membership row.</summary>

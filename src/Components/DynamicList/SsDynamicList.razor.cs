@@ -168,9 +168,9 @@ namespace MelnoLia.Controls.Components.DynamicList
             "eq" or "equals" => SsFilterOperator.Equals,
             "ne" => SsFilterOperator.NotEquals,
             "gt" => SsFilterOperator.GreaterThan,
-            "ge" => SsFilterOperator.GreaterThanOrEqual,
+            "ge" => SsFilterOperator.GreaterOrEqual,
             "lt" => SsFilterOperator.LessThan,
-            "le" => SsFilterOperator.LessThanOrEqual,
+            "le" => SsFilterOperator.LessOrEqual,
             _ => SsFilterOperator.Contains,
         };
 
@@ -180,9 +180,9 @@ namespace MelnoLia.Controls.Components.DynamicList
             SsFilterOperator.Equals => "eq",
             SsFilterOperator.NotEquals => "ne",
             SsFilterOperator.GreaterThan => "gt",
-            SsFilterOperator.GreaterThanOrEqual => "ge",
+            SsFilterOperator.GreaterOrEqual => "ge",
             SsFilterOperator.LessThan => "lt",
-            SsFilterOperator.LessThanOrEqual => "le",
+            SsFilterOperator.LessOrEqual => "le",
             _ => "contains",
         };
 
@@ -223,9 +223,9 @@ namespace MelnoLia.Controls.Components.DynamicList
             FilterOperator.Equals => SsFilterOperator.Equals,
             FilterOperator.NotEquals => SsFilterOperator.NotEquals,
             FilterOperator.GreaterThan => SsFilterOperator.GreaterThan,
-            FilterOperator.GreaterThanOrEquals => SsFilterOperator.GreaterThanOrEqual,
+            FilterOperator.GreaterThanOrEquals => SsFilterOperator.GreaterOrEqual,
             FilterOperator.LessThan => SsFilterOperator.LessThan,
-            FilterOperator.LessThanOrEquals => SsFilterOperator.LessThanOrEqual,
+            FilterOperator.LessThanOrEquals => SsFilterOperator.LessOrEqual,
             _ => SsFilterOperator.Contains,
         };
 
@@ -413,13 +413,13 @@ namespace MelnoLia.Controls.Components.DynamicList
                 return "";
             }
             // An explicit FormatString takes precedence for any formattable value. Without one,
-            // only Decimal and Integer columns use the culture's number formatting, and everything
+            // only Number columns use the culture's number formatting, and everything
             // else uses plain ToString.
             if (!string.IsNullOrEmpty(col.FormatString) && v is IFormattable f)
             {
                 return f.ToString(col.FormatString, CultureContext.FormatCulture);
             }
-            return v is IFormattable fm && (col.Kind == SsFieldKind.Decimal || col.Kind == SsFieldKind.Integer)
+            return v is IFormattable fm && col.Kind == SsFieldKind.Number
                 ? fm.ToString(null, CultureContext.FormatCulture)
                 : v.ToString() ?? "";
         }
