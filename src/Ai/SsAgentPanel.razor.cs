@@ -1,5 +1,6 @@
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
+using Microsoft.JSInterop;
 
 namespace MelnoLia.Controls.Ai;
 
@@ -14,6 +15,8 @@ public partial class SsAgentPanel : ComponentBase, IDisposable
     /// before any panel renders.
     /// </summary>
     [Inject] private IAidaClient AidaClient { get; set; } = null!;
+
+    [Inject] private IJSRuntime JS { get; set; } = null!;
 
     /// <summary>Title shown in the panel header.</summary>
     [Parameter] public string Title { get; set; } = "AI Assistant";
@@ -136,7 +139,7 @@ public partial class SsAgentPanel : ComponentBase, IDisposable
 
     private async Task ScrollToBottom()
     {
-        await Task.CompletedTask;
+        await JS.InvokeVoidAsync("melnoLiaScrollToBottom", _scrollContainer);
     }
 
     public void Dispose()

@@ -220,6 +220,7 @@ public partial class DynamicList<TItem> : ComponentBase
 
     private async Task OnViewSave(ViewDefinition view)
     {
+        view.EntityKey = EntityKey;
         await ViewPersistence.SaveViewAsync(view);
         _availableViews = await ViewPersistence.GetViewsAsync(EntityKey);
         // The saved view becomes current without being reapplied to the columns, since the

@@ -84,7 +84,7 @@ public partial class SettingsPanel
         // The promise resolves only when a file is chosen; if the picker is dismissed it never
         // settles and this await stays pending.
         var json = await JSRuntime.InvokeAsync<string>("eval", @"
-            return new Promise((resolve) => {
+            new Promise((resolve) => {
                 const input = document.createElement('input');
                 input.type = 'file';
                 input.accept = '.json';

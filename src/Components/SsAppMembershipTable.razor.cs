@@ -16,7 +16,7 @@ public class SsAppMembershipTable : Microsoft.AspNetCore.Components.ComponentBas
         // SsAdaptiveList switches between the GridView fragment and CardTemplate. It handles the
         // empty and loading states, using EmptyMessage and the "group_off" icon.
         __builder.OpenComponent<global::MelnoLia.Controls.Components.SsAdaptiveList<global::MelnoLia.Controls.Models.MembershipRowVm>>(3);
-        __builder.AddComponentParameter(4, "Items", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::System.Collections.Generic.IEnumerable<global::MelnoLia.Controls.Models.MembershipRowVm>>(Items));
+        __builder.AddComponentParameter(4, "Items", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::System.Collections.Generic.IEnumerable<global::MelnoLia.Controls.Models.MembershipRowVm>?>(SortedItems));
         __builder.AddComponentParameter(5, "IsLoading", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Boolean>(IsLoading));
         __builder.AddComponentParameter(6, "EmptyMessage", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.String>(EmptyMessage));
         __builder.AddComponentParameter(7, "EmptyIcon", (object)"group_off");
@@ -283,6 +283,8 @@ public class SsAppMembershipTable : Microsoft.AspNetCore.Components.ComponentBas
             __builder2.CloseElement();
             __builder2.CloseElement();
         }));
+        // The card view has no headers, so its sort bar reorders the rows here.
+        __builder.AddComponentParameter(171, "OnSortChanged", (object)global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<global::MelnoLia.Controls.Models.SsSortChangedArgs>(this, HandleSortChanged));
         __builder.CloseComponent();
         __builder.CloseElement();
     }
@@ -311,6 +313,28 @@ public class SsAppMembershipTable : Microsoft.AspNetCore.Components.ComponentBas
     /// </summary>
     private Task InvokeChangeRole(MembershipRowVm row) => OnChangeRole.InvokeAsync(row);
     private Task InvokeRemove(MembershipRowVm row) => OnRemove.InvokeAsync(row);
+
+    // The card sort: null until one is chosen, so the rows keep the order the host gave them.
+    private string? _sortKey;
+    private bool _sortAscending = true;
+
+    private void HandleSortChanged(SsSortChangedArgs args)
+    {
+        _sortKey = args.SortBy;
+        _sortAscending = args.Ascending;
+    }
+
+    private IEnumerable<MembershipRowVm>? SortedItems => Items is null || _sortKey is null ? Items : _sortKey switch
+    {
+        "role" => Order(r => r.Role),
+        "status" => Order(r => r.Status),
+        "lastLogin" => Order(r => r.LastLoginAt),
+        // "name" orders by the name shown, which is the email when there is no display name.
+        _ => Order(r => string.IsNullOrEmpty(r.DisplayName) ? r.Email : r.DisplayName),
+    };
+
+    private IEnumerable<MembershipRowVm> Order<TKey>(Func<MembershipRowVm, TKey> key)
+        => _sortAscending ? Items!.OrderBy(key) : Items!.OrderByDescending(key);
 
     private static string GetInitials(MembershipRowVm row)
     {
@@ -375,9 +399,9 @@ public class SsAppMembershipTable : Microsoft.AspNetCore.Components.ComponentBas
     }
 
     /// <summary>
-    /// These are the sort choices SsAdaptiveList offers, most likely for the card view, which has
-    /// no column headers. The Value keys such as "lastLogin" are read by that component, not by
-    /// this class.
+    /// These are the sort choices SsAdaptiveList offers for the card view, which has no column
+    /// headers. SsAdaptiveList reports the chosen Value key, such as "lastLogin", and
+    /// HandleSortChanged orders the rows by it.
     /// </summary>
     private readonly List<SsSortOption> _sortOptions =
     [
