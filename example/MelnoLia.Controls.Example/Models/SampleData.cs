@@ -10,8 +10,9 @@ public class Product
 {
     public string Name { get; set; } = "";
     public string Category { get; set; } = "";
-    [Format("{0:N2}")]
     public decimal Price { get; set; }
+    [Format("yyyy-MM-dd")]
+    public DateTime Added { get; set; }
     [ControlPlugin("stock")]
     public int Stock { get; set; }
     [Hidden]

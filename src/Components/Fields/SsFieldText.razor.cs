@@ -56,9 +56,9 @@ public class SsFieldText : ComponentBase
             builder.AddComponentParameter(11, "Value", Value ?? string.Empty);
             builder.AddComponentParameter(12, "ValueChanged", EventCallback.Factory.Create<string>(this, HandleValueChanged));
             builder.AddComponentParameter(13, "Disabled", IsBusy);
-            // An unset MaxLength is passed as 0, not null. The cast makes the value match the
-            // nullable long parameter type.
-            builder.AddComponentParameter(14, "MaxLength", (long?)(_config.MaxLength ?? 0));
+            // An unset MaxLength is passed as null, so no limit is rendered (a maxlength of 0 would
+            // refuse every character). The cast makes the value match the nullable long parameter type.
+            builder.AddComponentParameter(14, "MaxLength", (long?)_config.MaxLength);
             builder.AddComponentParameter(15, "Placeholder", _config.Placeholder);
             // The text area height is fixed at three rows and is not taken from the settings.
             builder.AddComponentParameter(16, "Rows", 3);
@@ -73,7 +73,7 @@ public class SsFieldText : ComponentBase
             builder.AddComponentParameter(20, "Value", Value ?? string.Empty);
             builder.AddComponentParameter(21, "ValueChanged", EventCallback.Factory.Create<string>(this, HandleValueChanged));
             builder.AddComponentParameter(22, "Disabled", IsBusy);
-            builder.AddComponentParameter(23, "MaxLength", (long?)(_config.MaxLength ?? 0));
+            builder.AddComponentParameter(23, "MaxLength", (long?)_config.MaxLength);
             builder.AddComponentParameter(24, "Placeholder", _config.Placeholder);
             builder.CloseComponent();
             builder.CloseElement();
