@@ -121,6 +121,12 @@ public class ListTests : TestHost
         var cut = Render<DynamicList<Invoice>>(p => p.Add(x => x.Data, invoices).Add(x => x.EntityKey, "invoices"));
 
         Assert.Equal("Lines=3", cut.Find("b.badge").TextContent);
+        var customer = cut.FindAll("th").First(th => th.TextContent.Contains("Customer"));
+        var column = customer.GetAttribute("data-column-index");
+        cut.Find($"th[data-column-index='{column}'] > div").Click();
+        cut.WaitForAssertion(() => Assert.Equal("Acme", cut.Find($"tr.rz-data-row td:nth-child({int.Parse(column!) + 1}) .rz-cell-data").TextContent));
+        cut.Find($"th[data-column-index='{column}'] > div").Click();
+        cut.WaitForAssertion(() => Assert.Equal("Beta", cut.Find($"tr.rz-data-row td:nth-child({int.Parse(column!) + 1}) .rz-cell-data").TextContent));
 
         cut.Find(".dynamiclist-header-actions button").Click();
         cut.FindAll(".settings-panel button").First(b => b.TextContent.Contains("Create New View")).Click();
