@@ -220,6 +220,7 @@ public partial class DynamicList<TItem> : ComponentBase
 
     private async Task OnViewSave(ViewDefinition view)
     {
+        // A view made or imported in the settings panel is kept under this list's key.
         view.EntityKey = EntityKey;
         await ViewPersistence.SaveViewAsync(view);
         _availableViews = await ViewPersistence.GetViewsAsync(EntityKey);
