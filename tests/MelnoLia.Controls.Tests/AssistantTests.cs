@@ -93,10 +93,10 @@ public class AssistantTests : TestHost
     }
 
     [Fact]
-    public void AidaHttpClient_posts_model_route_and_key_and_yields_fragments_in_order()
+    public async Task AidaHttpClient_posts_model_route_and_key_and_yields_fragments_in_order()
     {
         var handler = new ChatHandler(HttpStatusCode.OK, "event: x\ndata: \"a\"\n\n: note\ndata: \"b\\nc\"\n\ndata: [DONE]\n\ndata: \"late\"\n\n");
-        var reply = Client(handler, "secret").ChatAsync([new AiChatMessage { Content = "Hi" }]).Result;
+        var reply = await Client(handler, "secret").ChatAsync([new AiChatMessage { Content = "Hi" }]);
 
         Assert.Equal("ab\nc", reply);
         Assert.Equal(HttpMethod.Post, handler.Request!.Method);
@@ -104,7 +104,7 @@ public class AssistantTests : TestHost
         var body = JsonDocument.Parse(handler.Body).RootElement;
         Assert.Equal(("m1", "r1"), (body.GetProperty("model").GetString(), body.GetProperty("route").GetString()));
 
-        Client(handler).ChatAsync([new AiChatMessage { Content = "Hi" }]).Wait();
+        await Client(handler).ChatAsync([new AiChatMessage { Content = "Hi" }]);
         Assert.Null(handler.Request!.Headers.Authorization);
     }
 

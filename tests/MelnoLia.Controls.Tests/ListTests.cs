@@ -273,13 +273,13 @@ public class ListTests : TestHost
     }
 
     [Fact]
-    public void SsHttpDataSource_sends_the_encoded_query_and_reads_the_page()
+    public async Task SsHttpDataSource_sends_the_encoded_query_and_reads_the_page()
     {
         var handler = new PlannedHandler(HttpStatusCode.OK,
             """{"items":[{"name":"Ann","age":30}],"totalCount":7,"issues":[{"key":"X","part":"Sort","kind":"UnknownField"}]}""");
         var source = new SsHttpDataSource<Person>(new HttpClient(handler) { BaseAddress = new Uri("http://127.0.0.1/") }, "api/people?tenant=1");
 
-        var page = source.QueryAsync(new SsQuery([], [new SsSort("Age", true)], 5, 5), default).Result;
+        var page = await source.QueryAsync(new SsQuery([], [new SsSort("Age", true)], 5, 5), default);
 
         Assert.Equal("http://127.0.0.1/api/people?tenant=1&sort=Age%20desc&skip=5&take=5", handler.Requests[0].RequestUri!.AbsoluteUri);
         Assert.Equal("Ann", Assert.Single(page.Items).Name);
@@ -287,17 +287,17 @@ public class ListTests : TestHost
         Assert.Equal(new SsQueryIssue("X", SsQueryPart.Sort, SsQueryIssueKind.UnknownField), Assert.Single(page.Issues!));
 
         var plain = new PlannedHandler(HttpStatusCode.OK, "null");
-        var empty = new SsHttpDataSource<Person>(new HttpClient(plain) { BaseAddress = new Uri("http://127.0.0.1/") }, "api/people").QueryAsync(SsQuery.All, default).Result;
+        var empty = await new SsHttpDataSource<Person>(new HttpClient(plain) { BaseAddress = new Uri("http://127.0.0.1/") }, "api/people").QueryAsync(SsQuery.All, default);
         Assert.Equal("http://127.0.0.1/api/people", plain.Requests[0].RequestUri!.AbsoluteUri);
         Assert.Empty(empty.Items);
     }
 
     [Fact]
-    public void SsDynamicList_over_a_failing_endpoint_shows_the_error_panel()
+    public async Task SsDynamicList_over_a_failing_endpoint_shows_the_error_panel()
     {
         var handler = new PlannedHandler(HttpStatusCode.InternalServerError, "{}");
         var source = new SsHttpDataSource<Person>(new HttpClient(handler) { BaseAddress = new Uri("http://127.0.0.1/") }, "api/people");
-        Assert.ThrowsAsync<HttpRequestException>(() => source.QueryAsync(SsQuery.All, default)).Wait();
+        await Assert.ThrowsAsync<HttpRequestException>(() => source.QueryAsync(SsQuery.All, default));
 
         var cut = Render<SsDynamicList<Person>>(p => p.Add(x => x.DataSource, source));
         cut.WaitForAssertion(() => Assert.Single(cut.FindAll(".ss-dynamic-list__error")));
