@@ -170,6 +170,11 @@ public partial class DynamicList<TItem> : ComponentBase
             _pageSize = _currentView.PageSize;
         }
 
+        UpdateVisibleColumns();
+    }
+
+    private void UpdateVisibleColumns()
+    {
         _visibleColumns = _allColumns
             .Where(c => c.Visible)
             .OrderBy(c => c.Order)
@@ -213,7 +218,8 @@ public partial class DynamicList<TItem> : ComponentBase
         if (column != null)
         {
             column.Visible = args.Visible;
-            ApplyViewToColumns();
+            // The view is not reapplied here, or it would copy its own visibility back over the toggle.
+            UpdateVisibleColumns();
             StateHasChanged();
         }
     }

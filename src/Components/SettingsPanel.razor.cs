@@ -50,6 +50,14 @@ public partial class SettingsPanel
         }
     }
 
+    private async Task OnDeleteCurrentView()
+    {
+        if (CurrentView != null)
+        {
+            await OnViewDelete.InvokeAsync(CurrentView.Id);
+        }
+    }
+
     private async Task HandleViewSave(ViewDefinition view)
     {
         // The dialog is hidden before the parent callback runs, so it closes even if the save

@@ -141,7 +141,7 @@ public class ListTests : TestHost
     }
 
     [Fact]
-    public void DynamicList_settings_panel_hides_a_column_and_imports_a_view()
+    public void DynamicList_settings_panel_hides_a_column_imports_a_view_and_deletes_it()
     {
         var invoices = new List<Invoice> { new() { Customer = "Acme" } };
         var imported = new ViewDefinition { Name = "Imported", EntityKey = "other", Columns = [new() { PropertyName = "Customer", Visible = false }] };
@@ -157,11 +157,18 @@ public class ListTests : TestHost
         var views = JsonSerializer.Deserialize<List<ViewDefinition>>((string)JSInterop.Invocations["localStorage.setItem"].Single().Arguments[1]!)!;
         Assert.Equal("Imported", Assert.Single(views).Name);
         Assert.NotEqual(imported.Id, views[0].Id);
+
+        cut.FindAll(".column-item label").First(l => l.TextContent.Trim() == "Customer").Click();
+        Assert.Contains(cut.FindAll("th .rz-column-title"), th => th.TextContent == "Customer");
+        cut.FindAll(".settings-panel button").First(b => b.TextContent.Contains("Delete View")).Click();
+        Assert.Equal("[]", JSInterop.Invocations["localStorage.setItem"][^1].Arguments[1]);
     }
 
     [Fact]
-    public void SsDynamicList_sorts_flips_and_pages_through_the_grid()
+    public void SsDynamicList_sorts_flips_and_pages_through_the_grid_under_a_views_filter()
     {
+        var view = new ViewDefinition { Name = "Older", EntityKey = nameof(Person), IsDefault = true, Filters = [new() { PropertyName = "Age", Operator = "gt", Value = "20" }] };
+        JSInterop.Setup<string>("localStorage.getItem", "melnolia_views_Person").SetResult(JsonSerializer.Serialize(new[] { view }));
         var source = new AwaitingSource(People(30));
         var cut = Render<SsDynamicList<Person>>(p => p.Add(x => x.DataSource, source));
         cut.WaitForAssertion(() => Assert.Equal(25, cut.FindAll("tr.rz-data-row").Count));
@@ -174,8 +181,9 @@ public class ListTests : TestHost
 
         cut.Find("button.rz-pager-next").Click();
         cut.WaitForAssertion(() => Assert.Equal(25, source.Queries[^1].Skip));
-        cut.WaitForAssertion(() => Assert.Equal(5, cut.FindAll("tr.rz-data-row").Count));
+        cut.WaitForAssertion(() => Assert.Single(cut.FindAll("tr.rz-data-row")));
         Assert.Equal(new SsSort("Age", true), Assert.Single(source.Queries[^1].Sorts));
+        Assert.All(source.Queries, q => Assert.Equal("Age", Assert.Single(q.Filters).Key));
     }
 
     [Fact]
@@ -217,6 +225,12 @@ public class ListTests : TestHost
         Assert.True(Assert.Single(stored).IsDefault);
         Assert.Equal("Name", stored[0].Sorts![0].PropertyName);
 
+        cut.Find(".ss-list-settings__save input").Change("Other");
+        cut.Find(".ss-list-settings__save button").Click();
+        Assert.False(cut.Find(".ss-dynamic-list__view-select option[value='']").HasAttribute("selected"));
+        cut.FindAll(".ss-list-settings__view button")[3].Click();
+        Assert.True(cut.Find(".ss-dynamic-list__view-select option[value='']").HasAttribute("selected"));
+
         cut.FindAll(".ss-list-settings__view button")[1].Click();
         Assert.Empty(cut.FindAll(".ss-dynamic-list__view-select"));
     }
@@ -238,14 +252,19 @@ public class ListTests : TestHost
     }
 
     [Fact]
-    public void SsDynamicList_hides_the_currency_picker_without_a_converter_and_shows_cards()
+    public void SsDynamicList_hides_the_currency_picker_without_a_converter_and_shows_cards_that_select()
     {
         Services.AddSingleton<ICurrencyConverter, NullCurrencyConverter>();
-        var cut = Render<SsDynamicList<Invoice>>(p => p.Add(x => x.Data, new List<Invoice> { new() { Customer = "Acme", Total = 5m } }));
+        Invoice? tapped = null;
+        var cut = Render<SsDynamicList<Invoice>>(p => p
+            .Add(x => x.Data, new List<Invoice> { new() { Customer = "Acme", Total = 5m } })
+            .Add(x => x.OnRowSelected, (Invoice i) => tapped = i));
 
         Assert.Empty(cut.FindAll(".ss-dynamic-list__currency-select"));
         Assert.Equal("Acme", cut.Find(".ss-adaptive-list__cards .ss-dynamic-list__card-title").TextContent);
         Assert.Single(cut.FindAll(".ss-adaptive-list__cards .ss-dynamic-list__card-money .ss-money"));
+        cut.Find(".ss-adaptive-list__cards .ss-dynamic-list__card").Click();
+        Assert.Equal("Acme", tapped!.Customer);
     }
 
     [Fact]

@@ -201,8 +201,13 @@ namespace MelnoLia.Controls.Components.DynamicList
                 .Select(s => new SsSort(s.Property!, s.SortOrder == SortOrder.Descending))
                 .ToList();
 
-            // When the grid reports no sort, the current view's sorts fill in. Without this, the
-            // first grid load after applying a view would drop its saved ordering.
+            // When the grid reports no filters or no sorts, the current view's fill in for them.
+            // Without this, a header sort, a page change or the first grid load after applying a
+            // view would drop its saved filters or ordering.
+            if (filters.Count == 0)
+            {
+                filters = BuildQuery(0).Filters.ToList();
+            }
             if (sorts.Count == 0)
             {
                 var viewSorts = _currentView?.Sorts;
@@ -462,6 +467,7 @@ namespace MelnoLia.Controls.Components.DynamicList
                     e => OnViewSelected(_views.FirstOrDefault(view => view.Id == e.Value?.ToString()))));
                 builder.OpenElement(13, "option");
                 builder.AddAttribute(14, "value", "");
+                builder.AddAttribute(14, "selected", _currentView is null);
                 builder.AddContent(15, L["DefaultView"].Value);
                 builder.CloseElement();
                 foreach (var v in _views)
@@ -656,6 +662,7 @@ namespace MelnoLia.Controls.Components.DynamicList
             builder.OpenElement(1, "div");
             builder.AddAttribute(2, "class", "ss-dynamic-list__card");
             builder.AddAttribute(3, "role", "listitem");
+            builder.AddAttribute(3, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => OnRowSelected.InvokeAsync(item)));
             // Columns drawn by a plugin or a cell template are left out of the default card,
             // because they have no plain-text form. The first remaining column becomes the title.
             var visible = VisibleColumns.Where(c => c.PluginName is null && c.CellTemplate is null).ToList();
