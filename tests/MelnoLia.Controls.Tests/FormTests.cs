@@ -37,7 +37,7 @@ public sealed class Applicant
 public class FormTests : TestHost
 {
     private static FormFieldDefinitionDto Field(string? config, bool required = false)
-        => new() { Key = "F", Label = "Field", HelpText = "Help", IsRequired = required, ConfigJson = config };
+        => new() { Key = "F", Label = "Field", LabelResourceKey = "Amount", HelpText = "Help", IsRequired = required, ConfigJson = config };
 
     [Fact]
     public void ReflectionFormDefinitionProvider_maps_each_type_to_a_field_and_config()
@@ -84,6 +84,7 @@ public class FormTests : TestHost
             .Add(x => x.ValueChanged, (string? v) => value = v));
 
         Assert.Contains("ss-field__label--required", cut.Find("label").ClassName);
+        Assert.Equal("Amount", cut.Find("label").TextContent);
         Assert.Equal(("5", "Name"), (cut.Find("input").GetAttribute("maxlength"), cut.Find("input").GetAttribute("placeholder")));
         Assert.Equal("Help", cut.Find(".ss-field__help").TextContent);
         Assert.Equal("Too short", cut.Find(".ss-field__error").TextContent);
@@ -123,6 +124,7 @@ public class FormTests : TestHost
         var rt = Render<SsFieldRichText>(p => p.Add(x => x.Field, Field("""{"maxLength":5}""")).Add(x => x.ValueChanged, (string v) => rich = v));
         rt.InvokeAsync(() => rt.FindComponent<RadzenHtmlEditor>().Instance.ValueChanged.InvokeAsync("<b>long text</b>"));
         Assert.Equal("<b>lo", rich);
+        Assert.All(new[] { num.Find("label"), sel.Find("label"), ms.Find("label"), rt.Find("label") }, l => Assert.Equal("Amount", l.TextContent));
     }
 
     [Fact]
@@ -137,6 +139,7 @@ public class FormTests : TestHost
         cut.InvokeAsync(() => cut.FindComponent<RadzenNumeric<decimal?>>().Instance.ValueChanged.InvokeAsync(12.5m));
         cut.InvokeAsync(() => cut.FindComponent<RadzenDropDown<string>>().Instance.ValueChanged.InvokeAsync("EUR"));
         Assert.Equal(("12.5", "EUR"), (amount, code));
+        Assert.Equal("Amount", cut.Find("label").TextContent);
 
         Services.GetRequiredService<ICultureContext>().SetDisplayCurrencyAsync("USD");
         var readOnly = Render<SsFieldMoney>(p => p

@@ -53,7 +53,7 @@ public class Applicant
     [Range(18, 99)]
     public int Age { get; set; }
     public Plan Plan { get; set; }
-    [Money("EUR")]
+    [Money("EUR"), Display(ResourceKey = "Amount", Order = 1)]
     public decimal Budget { get; set; }
     [StringLength(200), DataType(DataType.MultilineText)]
     public string? Notes { get; set; }

@@ -10,6 +10,7 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Localization;
 using Radzen.Blazor;
 using MelnoLia.Controls.Extensions;
+using MelnoLia.Controls.Localization;
 using MelnoLia.Controls.Providers;
 using MelnoLia.Controls.Resources;
 using MelnoLia.DynamicForms.Abstractions;
@@ -72,7 +73,7 @@ public class SsFieldMoney : ComponentBase, IDisposable
         builder.OpenElement(2, "label");
         builder.AddAttribute(3, "class", "ss-field__label " + (Field.IsRequired ? "ss-field__label--required" : ""));
         builder.AddAttribute(4, "aria-required", Field.IsRequired ? "true" : null);
-        builder.AddContent(5, Field.Label);
+        builder.AddContent(5, SsFieldLabel.From(Field.Label, Field.LabelResourceKey, Field.LabelOverridesJson).Resolve(CultureContext.UiCulture, L));
         builder.CloseElement();
 
         if (ReadOnly)

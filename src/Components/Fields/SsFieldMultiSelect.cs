@@ -8,9 +8,11 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Localization;
 using Radzen.Blazor;
 using MelnoLia.Controls.Extensions;
+using MelnoLia.Controls.Localization;
 using MelnoLia.Controls.Providers;
 using MelnoLia.Controls.Resources;
 using MelnoLia.DynamicForms.Abstractions;
+using MelnoLia.Globalization;
 
 namespace MelnoLia.Controls.Components.Fields;
 
@@ -23,6 +25,9 @@ public class SsFieldMultiSelect : ComponentBase
     [Parameter] public bool ReadOnly { get; set; }
     [Parameter] public bool IsBusy { get; set; }
     [Parameter] public string? ValidationError { get; set; }
+
+    [Inject] private IStringLocalizer<SsStrings> L { get; set; } = null!;
+    [Inject] private ICultureContext CultureContext { get; set; } = null!;
 
     private SsFieldSelectConfig _config = new();
     private string? _lastConfigJson;
@@ -37,7 +42,7 @@ public class SsFieldMultiSelect : ComponentBase
 
         builder.OpenElement(2, "label");
         builder.AddAttribute(3, "class", "ss-field__label " + (Field.IsRequired ? "ss-field__label--required" : ""));
-        builder.AddContent(4, Field.Label);
+        builder.AddContent(4, SsFieldLabel.From(Field.Label, Field.LabelResourceKey, Field.LabelOverridesJson).Resolve(CultureContext.UiCulture, L));
         builder.CloseElement();
 
         if (ReadOnly)

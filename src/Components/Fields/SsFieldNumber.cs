@@ -3,10 +3,14 @@ using System.Threading.Tasks;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Components.Rendering;
+using Microsoft.Extensions.Localization;
 using Radzen.Blazor;
 using MelnoLia.Controls.Extensions;
+using MelnoLia.Controls.Localization;
 using MelnoLia.Controls.Providers;
+using MelnoLia.Controls.Resources;
 using MelnoLia.DynamicForms.Abstractions;
+using MelnoLia.Globalization;
 
 namespace MelnoLia.Controls.Components.Fields;
 
@@ -19,6 +23,9 @@ public class SsFieldNumber : ComponentBase
     [Parameter] public bool ReadOnly { get; set; }
     [Parameter] public bool IsBusy { get; set; }
     [Parameter] public string? ValidationError { get; set; }
+
+    [Inject] private IStringLocalizer<SsStrings> L { get; set; } = null!;
+    [Inject] private ICultureContext CultureContext { get; set; } = null!;
 
     private SsFieldNumberConfig _config = new();
     private string? _lastConfigJson;
@@ -35,7 +42,7 @@ public class SsFieldNumber : ComponentBase
 
         builder.OpenElement(2, "label");
         builder.AddAttribute(3, "class", "ss-field__label " + (Field.IsRequired ? "ss-field__label--required" : ""));
-        builder.AddContent(4, Field.Label);
+        builder.AddContent(4, SsFieldLabel.From(Field.Label, Field.LabelResourceKey, Field.LabelOverridesJson).Resolve(CultureContext.UiCulture, L));
         builder.CloseElement();
 
         if (ReadOnly)

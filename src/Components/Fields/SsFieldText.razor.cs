@@ -1,7 +1,11 @@
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
+using Microsoft.Extensions.Localization;
 using Radzen.Blazor;
+using MelnoLia.Controls.Localization;
+using MelnoLia.Controls.Resources;
 using MelnoLia.DynamicForms.Abstractions;
+using MelnoLia.Globalization;
 
 namespace MelnoLia.Controls.Components.Fields;
 
@@ -22,6 +26,9 @@ public class SsFieldText : ComponentBase
     [Parameter] public bool IsBusy { get; set; }
     [Parameter] public string? ValidationError { get; set; }
 
+    [Inject] private IStringLocalizer<SsStrings> L { get; set; } = default!;
+    [Inject] private ICultureContext CultureContext { get; set; } = default!;
+
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
         // Null and empty both count as no value, so read-only mode shows the dash for either.
@@ -38,7 +45,7 @@ public class SsFieldText : ComponentBase
 
         builder.OpenElement(2, "label");
         builder.AddAttribute(3, "class", "ss-field__label " + (Field.IsRequired ? "ss-field__label--required" : ""));
-        builder.AddContent(4, Field.Label);
+        builder.AddContent(4, SsFieldLabel.From(Field.Label, Field.LabelResourceKey, Field.LabelOverridesJson).Resolve(CultureContext.UiCulture, L));
         builder.CloseElement();
 
         if (ReadOnly)
