@@ -46,7 +46,7 @@ public class AssistantTests : TestHost
     }
 
     [Fact]
-    public void Agent_panel_streams_the_reply_with_the_system_prompt_and_scrolls_down()
+    public async Task Agent_panel_streams_the_reply_with_the_system_prompt_and_scrolls_down()
     {
         var handler = new ChatHandler(HttpStatusCode.OK, Reply);
         UseHandler(handler);
@@ -62,8 +62,8 @@ public class AssistantTests : TestHost
         Assert.Equal(["system:Be brief", "user:Hi"], sent.EnumerateArray().Select(m => $"{m.GetProperty("role")}:{m.GetProperty("content")}"));
         Assert.NotEmpty(JSInterop.Invocations["melnoLiaScrollToBottom"]);
 
-        cut.Find(".ss-agent-panel__clear-btn").Click();
-        Assert.Single(cut.FindAll(".ss-agent-panel__empty"));
+        await cut.Find(".ss-agent-panel__clear-btn").ClickAsync();
+        cut.WaitForElement(".ss-agent-panel__empty");
     }
 
     [Fact]
@@ -77,7 +77,7 @@ public class AssistantTests : TestHost
     }
 
     [Fact]
-    public void Agent_panel_stops_while_streaming()
+    public async Task Agent_panel_stops_while_streaming()
     {
         UseHandler(new ChatHandler(HttpStatusCode.OK, "data: \"partial\"\n\n", hold: true));
         string? received = null;
@@ -85,11 +85,11 @@ public class AssistantTests : TestHost
         cut.Find("textarea").Input("Hi");
         cut.Find(".ss-agent-panel__send-btn").Click();
         cut.WaitForAssertion(() => Assert.Contains("partial", cut.Find(".ss-agent-panel__message--assistant").TextContent));
-        Assert.Equal("Stop", cut.Find(".ss-agent-panel__send-btn").GetAttribute("title"));
+        cut.WaitForAssertion(() => Assert.Equal("Stop", cut.Find(".ss-agent-panel__send-btn").GetAttribute("title")));
 
-        cut.Find(".ss-agent-panel__send-btn").Click();
+        await cut.Find(".ss-agent-panel__send-btn").ClickAsync();
         cut.WaitForAssertion(() => Assert.Equal("partial", received));
-        Assert.Empty(cut.FindAll(".ss-agent-panel__cursor"));
+        cut.WaitForAssertion(() => Assert.Empty(cut.FindAll(".ss-agent-panel__cursor")));
     }
 
     [Fact]
@@ -127,14 +127,14 @@ public class AssistantTests : TestHost
     }
 
     [Fact]
-    public void Sidebar_and_bubble_open_and_close()
+    public async Task Sidebar_and_bubble_open_and_close()
     {
         Services.AddSingleton<IAidaClient>(Client(new ChatHandler(HttpStatusCode.OK, "")));
         var opened = new List<bool>();
         var sidebar = Render<SsAgentSidebar>(p => p.Add(x => x.OnOpenChanged, (bool o) => opened.Add(o)));
-        sidebar.Find(".ss-agent-sidebar__tab").Click();
+        await sidebar.Find(".ss-agent-sidebar__tab").ClickAsync();
         Assert.Contains("ss-agent-sidebar--open", sidebar.Find(".ss-agent-sidebar").ClassName);
-        sidebar.Find(".ss-agent-sidebar__tab").Click();
+        await sidebar.Find(".ss-agent-sidebar__tab").ClickAsync();
         Assert.DoesNotContain("ss-agent-sidebar--open", sidebar.Find(".ss-agent-sidebar").ClassName);
         Assert.Equal([true, false], opened);
 

@@ -99,36 +99,36 @@ public class FormTests : TestHost
     }
 
     [Fact]
-    public void Number_select_multiselect_and_rich_text_report_their_stored_form()
+    public async Task Number_select_multiselect_and_rich_text_report_their_stored_form()
     {
         string? number = "x", select = "x", multi = null, rich = null;
         var num = Render<SsFieldNumber>(p => p.Add(x => x.Field, Field("""{"min":1,"max":10}""")).Add(x => x.Value, "2.5")
             .Add(x => x.ValueChanged, (string v) => number = v));
         var numeric = num.FindComponent<RadzenNumeric<decimal?>>();
         Assert.Equal((2.5m, 1m, 10m), (numeric.Instance.Value, numeric.Instance.Min, numeric.Instance.Max));
-        num.InvokeAsync(() => numeric.Instance.ValueChanged.InvokeAsync(1234.5m));
+        await num.InvokeAsync(() => numeric.Instance.ValueChanged.InvokeAsync(1234.5m));
         Assert.Equal("1234.5", number);
 
         var sel = Render<SsFieldSelect>(p => p.Add(x => x.Field, Field("""{"options":["A","B"]}""")).Add(x => x.Value, "A")
             .Add(x => x.ValueChanged, (string? v) => select = v));
-        sel.InvokeAsync(() => sel.FindComponent<RadzenDropDown<string>>().Instance.ValueChanged.InvokeAsync(""));
+        await sel.InvokeAsync(() => sel.FindComponent<RadzenDropDown<string>>().Instance.ValueChanged.InvokeAsync(""));
         Assert.Null(select);
 
         var ms = Render<SsFieldMultiSelect>(p => p.Add(x => x.Field, Field("""{"options":["A","B","C"]}""")).Add(x => x.Value, """["A"]""")
             .Add(x => x.ValueChanged, (string v) => multi = v));
-        ms.InvokeAsync(() => ms.FindComponent<RadzenDropDown<IEnumerable<string>>>().Instance.ValueChanged.InvokeAsync(new[] { "A", "C" }));
+        await ms.InvokeAsync(() => ms.FindComponent<RadzenDropDown<IEnumerable<string>>>().Instance.ValueChanged.InvokeAsync(new[] { "A", "C" }));
         Assert.Equal("""["A","C"]""", multi);
         ms.Render(p => p.Add(x => x.ReadOnly, true).Add(x => x.Value, """["B","C"]"""));
         Assert.Equal("B, C", ms.Find(".ss-field__readonly").TextContent);
 
         var rt = Render<SsFieldRichText>(p => p.Add(x => x.Field, Field("""{"maxLength":5}""")).Add(x => x.ValueChanged, (string v) => rich = v));
-        rt.InvokeAsync(() => rt.FindComponent<RadzenHtmlEditor>().Instance.ValueChanged.InvokeAsync("<b>long text</b>"));
+        await rt.InvokeAsync(() => rt.FindComponent<RadzenHtmlEditor>().Instance.ValueChanged.InvokeAsync("<b>long text</b>"));
         Assert.Equal("<b>lo", rich);
         Assert.All(new[] { num.Find("label"), sel.Find("label"), ms.Find("label"), rt.Find("label") }, l => Assert.Equal("Amount", l.TextContent));
     }
 
     [Fact]
-    public void SsFieldMoney_edits_amount_and_currency_and_shows_the_converted_amount_read_only()
+    public async Task SsFieldMoney_edits_amount_and_currency_and_shows_the_converted_amount_read_only()
     {
         string? amount = null, code = null;
         var cut = Render<SsFieldMoney>(p => p
@@ -136,12 +136,12 @@ public class FormTests : TestHost
             .Add(x => x.ValueChanged, (string v) => amount = v)
             .Add(x => x.CurrencyCodeChanged, (string v) => code = v));
 
-        cut.InvokeAsync(() => cut.FindComponent<RadzenNumeric<decimal?>>().Instance.ValueChanged.InvokeAsync(12.5m));
-        cut.InvokeAsync(() => cut.FindComponent<RadzenDropDown<string>>().Instance.ValueChanged.InvokeAsync("EUR"));
+        await cut.InvokeAsync(() => cut.FindComponent<RadzenNumeric<decimal?>>().Instance.ValueChanged.InvokeAsync(12.5m));
+        await cut.InvokeAsync(() => cut.FindComponent<RadzenDropDown<string>>().Instance.ValueChanged.InvokeAsync("EUR"));
         Assert.Equal(("12.5", "EUR"), (amount, code));
         Assert.Equal("Amount", cut.Find("label").TextContent);
 
-        Services.GetRequiredService<ICultureContext>().SetDisplayCurrencyAsync("USD");
+        await Services.GetRequiredService<ICultureContext>().SetDisplayCurrencyAsync("USD");
         var readOnly = Render<SsFieldMoney>(p => p
             .Add(x => x.Field, Field(SsFormConfigBuilder.Money("GBP", null)))
             .Add(x => x.Value, "10").Add(x => x.ReadOnly, true));
@@ -151,7 +151,7 @@ public class FormTests : TestHost
     }
 
     [Fact]
-    public void SsActionButtonBar_shows_allowed_actions_in_order_and_sends_the_confirmed_note()
+    public async Task SsActionButtonBar_shows_allowed_actions_in_order_and_sends_the_confirmed_note()
     {
         var dialog = Render<RadzenDialog>();
         var definition = new FormDefinitionDto
@@ -174,22 +174,24 @@ public class FormTests : TestHost
         Assert.Equal([Radzen.ButtonStyle.Success, Radzen.ButtonStyle.Warning], buttons.Select(b => b.Instance.ButtonStyle));
         Assert.Equal("Failed before", cut.Find(".ss-action-bar__error span:last-child").TextContent);
 
-        cut.FindAll("button")[0].Click();
+        await cut.FindAll("button")[0].ClickAsync();
         Assert.Equal(("approve", submission.Id, (string?)null), (requests[0].CustomActionKey, requests[0].SubmissionId, requests[0].Note));
 
         cut.FindAll("button")[1].Click();
         dialog.WaitForAssertion(() => Assert.Contains("Confirm: Withdraw?", dialog.Markup));
-        dialog.InvokeAsync(() => dialog.FindComponent<RadzenTextArea>().Instance.ValueChanged.InvokeAsync("changed my mind"));
+        await dialog.InvokeAsync(() => dialog.FindComponent<RadzenTextArea>().Instance.ValueChanged.InvokeAsync("changed my mind"));
         dialog.FindAll(".ss-action-bar__confirm-actions button")[1].Click();
         cut.WaitForAssertion(() => Assert.Equal(2, requests.Count));
         Assert.Equal(("withdraw", "changed my mind"), (requests[1].CustomActionKey, requests[1].Note));
+        dialog.WaitForAssertion(() => Assert.DoesNotContain("Confirm: Withdraw?", dialog.Markup));
 
         cut.FindAll("button")[1].Click();
         dialog.WaitForAssertion(() => Assert.Contains("Confirm: Withdraw?", dialog.Markup));
-        dialog.FindAll(".ss-action-bar__confirm-actions button")[0].Click();
-        Assert.Equal(2, requests.Count);
+        await dialog.FindAll(".ss-action-bar__confirm-actions button")[0].ClickAsync();
+        dialog.WaitForAssertion(() => Assert.DoesNotContain("Confirm: Withdraw?", dialog.Markup));
 
         cut.Render(p => p.Add(x => x.Submission, new FormSubmissionDto { Status = FormSubmissionStatus.Approved }));
+        Assert.Equal(2, requests.Count);
         Assert.Contains("No actions available", cut.Markup);
     }
 }

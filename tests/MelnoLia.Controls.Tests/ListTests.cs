@@ -78,7 +78,7 @@ public class ListTests : TestHost
         => cut.FindAll("tr.rz-data-row td:first-child .rz-cell-data").Select(e => e.TextContent);
 
     [Fact]
-    public void DataGrid_searches_sorts_selects_and_exports_the_filtered_rows()
+    public async Task DataGrid_searches_sorts_selects_and_exports_the_filtered_rows()
     {
         var people = People(12);
         List<Person>? selected = null;
@@ -105,7 +105,7 @@ public class ListTests : TestHost
         cut.FindAll("tbody button.btn-outline-primary")[0].Click();
         Assert.Equal("P12", edited!.Name);
 
-        cut.FindAll(".toolbar-actions button")[1].Click();
+        await cut.FindAll(".toolbar-actions button")[1].ClickAsync();
         var call = JSInterop.Invocations["melnoLiaDownloadFile"].Single();
         Assert.Equal("text/csv", call.Arguments[1]);
         var csv = Encoding.UTF8.GetString(Convert.FromBase64String((string)call.Arguments[2]!)).Split(Environment.NewLine, StringSplitOptions.RemoveEmptyEntries);
@@ -114,7 +114,7 @@ public class ListTests : TestHost
     }
 
     [Fact]
-    public void DynamicList_draws_plugin_cells_and_creates_a_view_through_the_settings_panel()
+    public async Task DynamicList_draws_plugin_cells_and_creates_a_view_through_the_settings_panel()
     {
         Services.GetRequiredService<PluginRegistry>().RegisterListPlugin(new BadgePlugin());
         var invoices = new List<Invoice> { new() { Customer = "Acme", Total = 10m, Lines = 3 }, new() { Customer = "Beta", Total = 20m, Lines = 1 } };
@@ -128,10 +128,10 @@ public class ListTests : TestHost
         cut.Find($"th[data-column-index='{column}'] > div").Click();
         cut.WaitForAssertion(() => Assert.Equal("Beta", cut.Find($"tr.rz-data-row td:nth-child({int.Parse(column!) + 1}) .rz-cell-data").TextContent));
 
-        cut.Find(".dynamiclist-header-actions button").Click();
-        cut.FindAll(".settings-panel button").First(b => b.TextContent.Contains("Create New View")).Click();
-        cut.Find(".view-manager-dialog input").Change("Mine");
-        cut.FindAll(".view-manager-footer button").Last().Click();
+        await cut.Find(".dynamiclist-header-actions button").ClickAsync();
+        await cut.WaitForElement(".settings-panel").QuerySelectorAll("button").First(b => b.TextContent.Contains("Create New View")).ClickAsync();
+        await cut.WaitForElement(".view-manager-dialog input").ChangeAsync("Mine");
+        await cut.FindAll(".view-manager-footer button").Last().ClickAsync();
 
         var saved = JSInterop.Invocations["localStorage.setItem"].Single();
         Assert.Equal("melnolia_views_invoices", saved.Arguments[0]);
@@ -141,7 +141,7 @@ public class ListTests : TestHost
     }
 
     [Fact]
-    public void DynamicList_settings_panel_hides_a_column_imports_a_view_and_deletes_it()
+    public async Task DynamicList_settings_panel_hides_a_column_imports_a_view_and_deletes_it()
     {
         var invoices = new List<Invoice> { new() { Customer = "Acme" } };
         var imported = new ViewDefinition { Name = "Imported", EntityKey = "other", Columns = [new() { PropertyName = "Customer", Visible = false }] };
@@ -149,18 +149,18 @@ public class ListTests : TestHost
             .SetResult(JsonSerializer.Serialize(imported));
         var cut = Render<DynamicList<Invoice>>(p => p.Add(x => x.Data, invoices).Add(x => x.EntityKey, "inv2"));
 
-        cut.Find(".dynamiclist-header-actions button").Click();
-        cut.FindAll(".column-item label").First(l => l.TextContent.Trim() == "Customer").Click();
-        Assert.DoesNotContain(cut.FindAll("th .rz-column-title"), th => th.TextContent == "Customer");
+        await cut.Find(".dynamiclist-header-actions button").ClickAsync();
+        await cut.WaitForElements(".column-item label").First(l => l.TextContent.Trim() == "Customer").ClickAsync();
+        cut.WaitForAssertion(() => Assert.DoesNotContain(cut.FindAll("th .rz-column-title"), th => th.TextContent == "Customer"));
 
-        cut.FindAll(".settings-panel button").First(b => b.TextContent.Contains("Import View")).Click();
+        await cut.FindAll(".settings-panel button").First(b => b.TextContent.Contains("Import View")).ClickAsync();
         var views = JsonSerializer.Deserialize<List<ViewDefinition>>((string)JSInterop.Invocations["localStorage.setItem"].Single().Arguments[1]!)!;
         Assert.Equal("Imported", Assert.Single(views).Name);
         Assert.NotEqual(imported.Id, views[0].Id);
 
-        cut.FindAll(".column-item label").First(l => l.TextContent.Trim() == "Customer").Click();
-        Assert.Contains(cut.FindAll("th .rz-column-title"), th => th.TextContent == "Customer");
-        cut.FindAll(".settings-panel button").First(b => b.TextContent.Contains("Delete View")).Click();
+        await cut.FindAll(".column-item label").First(l => l.TextContent.Trim() == "Customer").ClickAsync();
+        cut.WaitForAssertion(() => Assert.Contains(cut.FindAll("th .rz-column-title"), th => th.TextContent == "Customer"));
+        await cut.FindAll(".settings-panel button").First(b => b.TextContent.Contains("Delete View")).ClickAsync();
         Assert.Equal("[]", JSInterop.Invocations["localStorage.setItem"][^1].Arguments[1]);
     }
 
@@ -187,7 +187,7 @@ public class ListTests : TestHost
     }
 
     [Fact]
-    public void SsDynamicList_reports_a_saved_view_with_an_unknown_key_and_resets_it()
+    public async Task SsDynamicList_reports_a_saved_view_with_an_unknown_key_and_resets_it()
     {
         var view = new ViewDefinition
         {
@@ -207,31 +207,33 @@ public class ListTests : TestHost
         Assert.Equal(2, cut.FindAll(".ss-view-row--issue").Count);
         Assert.Single(cut.FindAll(".ss-view-row--renamed"));
 
-        cut.Find(".ss-dynamic-list__issues-reset").Click();
+        await cut.Find(".ss-dynamic-list__issues-reset").ClickAsync();
         Assert.Empty(cut.FindAll(".ss-dynamic-list__issues"));
     }
 
     [Fact]
-    public void SsDynamicList_saves_selects_defaults_and_deletes_views()
+    public async Task SsDynamicList_saves_selects_defaults_and_deletes_views()
     {
         var cut = Render<SsDynamicList<Person>>(p => p.Add(x => x.Data, People(3)));
         cut.Find(".ss-dynamic-list__settings-btn").Click();
         cut.Find(".ss-list-settings__save input").Change("Mine");
-        cut.Find(".ss-list-settings__save button").Click();
+        await cut.Find(".ss-list-settings__save button").ClickAsync();
 
         Assert.Contains("Mine", cut.Find(".ss-dynamic-list__view-select").TextContent);
-        cut.FindAll(".ss-list-settings__view button")[0].Click();
+        await cut.FindAll(".ss-list-settings__view button")[0].ClickAsync();
         var stored = JsonSerializer.Deserialize<List<ViewDefinition>>((string)JSInterop.Invocations["localStorage.setItem"][^1].Arguments[1]!)!;
         Assert.True(Assert.Single(stored).IsDefault);
         Assert.Equal("Name", stored[0].Sorts![0].PropertyName);
 
         cut.Find(".ss-list-settings__save input").Change("Other");
-        cut.Find(".ss-list-settings__save button").Click();
+        await cut.Find(".ss-list-settings__save button").ClickAsync();
         Assert.False(cut.Find(".ss-dynamic-list__view-select option[value='']").HasAttribute("selected"));
-        cut.FindAll(".ss-list-settings__view button")[3].Click();
+        Assert.Equal(cut.Find(".ss-dynamic-list__view-select option:last-child").GetAttribute("value"), cut.Find(".ss-dynamic-list__view-select").GetAttribute("value"));
+        await cut.FindAll(".ss-list-settings__view button")[3].ClickAsync();
         Assert.True(cut.Find(".ss-dynamic-list__view-select option[value='']").HasAttribute("selected"));
+        Assert.Equal("", cut.Find(".ss-dynamic-list__view-select").GetAttribute("value"));
 
-        cut.FindAll(".ss-list-settings__view button")[1].Click();
+        await cut.FindAll(".ss-list-settings__view button")[1].ClickAsync();
         Assert.Empty(cut.FindAll(".ss-dynamic-list__view-select"));
     }
 
@@ -252,7 +254,7 @@ public class ListTests : TestHost
     }
 
     [Fact]
-    public void SsDynamicList_hides_the_currency_picker_without_a_converter_and_shows_cards_that_select()
+    public async Task SsDynamicList_hides_the_currency_picker_without_a_converter_and_shows_cards_that_select()
     {
         Services.AddSingleton<ICurrencyConverter, NullCurrencyConverter>();
         Invoice? tapped = null;
@@ -263,7 +265,7 @@ public class ListTests : TestHost
         Assert.Empty(cut.FindAll(".ss-dynamic-list__currency-select"));
         Assert.Equal("Acme", cut.Find(".ss-adaptive-list__cards .ss-dynamic-list__card-title").TextContent);
         Assert.Single(cut.FindAll(".ss-adaptive-list__cards .ss-dynamic-list__card-money .ss-money"));
-        cut.Find(".ss-adaptive-list__cards .ss-dynamic-list__card").Click();
+        await cut.Find(".ss-adaptive-list__cards .ss-dynamic-list__card").ClickAsync();
         Assert.Equal("Acme", tapped!.Customer);
     }
 

@@ -15,7 +15,7 @@ namespace MelnoLia.Controls.Tests;
 public class ShellTests : TestHost
 {
     [Fact]
-    public void Page_shell_opens_and_closes_its_filter_sidebar_with_a_badge()
+    public async Task Page_shell_opens_and_closes_its_filter_sidebar_with_a_badge()
     {
         var changes = new List<bool>();
         var cut = Render<SsPageShell>(p => p
@@ -25,51 +25,51 @@ public class ShellTests : TestHost
             .Add(x => x.OnFilterOpenChanged, (bool o) => changes.Add(o)));
 
         Assert.Contains("is-open", cut.Find(".ss-page-shell__sidebar").ClassName);
-        cut.Find(".ss-page-shell__backdrop").Click();
+        await cut.Find(".ss-page-shell__backdrop").ClickAsync();
         Assert.DoesNotContain("is-open", cut.Find(".ss-page-shell__sidebar").ClassName);
         Assert.Equal("9+", cut.Find(".ss-page-shell__filter-badge").TextContent);
-        cut.Find(".ss-page-shell__filter-fab").Click();
+        await cut.Find(".ss-page-shell__filter-fab").ClickAsync();
         Assert.Equal([false, true], changes);
     }
 
     [Fact]
-    public void Mobile_toolbar_raises_back_and_filter_and_profile_menu_logs_out_or_stops_impersonating()
+    public async Task Mobile_toolbar_raises_back_and_filter_and_profile_menu_logs_out_or_stops_impersonating()
     {
         var calls = new List<string>();
         var bar = Render<SsMobileToolbar>(p => p.Add(x => x.Title, "Orders").Add(x => x.ShowBackButton, true).Add(x => x.FilterActiveCount, 3)
             .Add(x => x.OnBack, () => calls.Add("back")).Add(x => x.OnFilterToggle, () => calls.Add("filter")));
         Assert.Equal("3", bar.Find(".ss-mobile-toolbar__badge").TextContent);
-        bar.Find(".ss-mobile-toolbar__back").Click();
-        bar.Find(".ss-mobile-toolbar__filter-btn").Click();
+        await bar.Find(".ss-mobile-toolbar__back").ClickAsync();
+        await bar.Find(".ss-mobile-toolbar__filter-btn").ClickAsync();
 
         var menu = Render<SsProfileMenu>(p => p.Add(x => x.DisplayName, "ann lee").Add(x => x.IsImpersonated, true)
             .Add(x => x.OnLogout, () => calls.Add("logout")).Add(x => x.OnStopImpersonating, () => calls.Add("stop")));
         Assert.Equal("AL", menu.Find(".ss-profile-trigger .ss-profile-initials").TextContent.Trim());
         menu.Find(".ss-profile-trigger").Click();
         Assert.Contains("Impersonated by Admin", menu.Find(".ss-profile-impersonation-info").TextContent);
-        menu.FindAll(".ss-profile-item-danger")[0].Click();
+        await menu.FindAll(".ss-profile-item-danger")[0].ClickAsync();
         Assert.Empty(menu.FindAll(".ss-profile-dropdown"));
         menu.Find(".ss-profile-trigger").Click();
-        menu.FindAll("button.ss-profile-item").Last().Click();
+        await menu.FindAll("button.ss-profile-item").Last().ClickAsync();
         Assert.Equal(["back", "filter", "stop", "logout"], calls);
     }
 
     [Fact]
-    public void Theme_toggle_reads_the_page_theme_and_sets_the_other()
+    public async Task Theme_toggle_reads_the_page_theme_and_sets_the_other()
     {
         JSInterop.Setup<bool>("MelnoLiaTheme.isDark").SetResult(true);
         bool? reported = null;
         var cut = Render<ThemeToggle>(p => p.Add(x => x.ShowLabel, true).Add(x => x.OnThemeChanged, (bool d) => reported = d));
         cut.WaitForAssertion(() => Assert.Equal("Dark", cut.Find(".ss-theme-toggle-label").TextContent));
 
-        cut.Find("button").Click();
+        await cut.Find("button").ClickAsync();
         Assert.Equal("light", JSInterop.Invocations["MelnoLiaTheme.setTheme"].Single().Arguments[0]);
         Assert.False(reported);
         Assert.Equal("Light", cut.Find(".ss-theme-toggle-label").TextContent);
     }
 
     [Fact]
-    public void Context_menu_passes_the_chosen_value_from_a_right_click()
+    public async Task Context_menu_passes_the_chosen_value_from_a_right_click()
     {
         var items = new ContextMenuBuilder()
             .Separator().Add("Open", "open_in_new", "open").Separator().Separator()
@@ -86,7 +86,7 @@ public class ShellTests : TestHost
 
         zone.Find("div").ContextMenu();
         menu.WaitForAssertion(() => Assert.Equal(3, menu.FindAll("li").Count));
-        menu.FindAll("li").First(li => li.TextContent.Contains("Rename")).Click();
+        await menu.FindAll("li").First(li => li.TextContent.Contains("Rename")).ClickAsync();
         Assert.Equal("rename", chosen);
     }
 

@@ -8,9 +8,12 @@ namespace MelnoLia.Controls.Tests;
 /// <summary>
 /// A bUnit context with the services a host registers: Radzen, localization, AddMelnoLiaControls,
 /// the culture context and a rate-table converter. Radzen's own script calls are answered loosely.
+/// A wait for a render allows ten seconds, since the test classes run side by side.
 /// </summary>
 public abstract class TestHost : BunitContext
 {
+    static TestHost() => DefaultWaitTimeout = TimeSpan.FromSeconds(10);
+
     protected TestHost()
     {
         JSInterop.Mode = JSRuntimeMode.Loose;

@@ -462,6 +462,9 @@ namespace MelnoLia.Controls.Components.DynamicList
             {
                 builder.OpenElement(9, "select");
                 builder.AddAttribute(10, "class", "ss-dynamic-list__view-select");
+                // The select's own value, not only the options' selected flags, follows the applied
+                // view: a browser ignores selected on an option the user has already picked.
+                builder.AddAttribute(10, "value", _currentView?.Id ?? "");
                 builder.AddAttribute(11, "aria-label", L["Views"].Value);
                 builder.AddAttribute(12, "onchange", EventCallback.Factory.Create<ChangeEventArgs>(this,
                     e => OnViewSelected(_views.FirstOrDefault(view => view.Id == e.Value?.ToString()))));
