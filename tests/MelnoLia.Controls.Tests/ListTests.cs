@@ -90,7 +90,7 @@ public class ListTests : TestHost
             .Add(x => x.OnSelectionChanged, (List<Person> s) => selected = s));
 
         Assert.Equal(10, cut.FindAll("tbody tr").Count);
-        Assert.Contains("Showing 1 to 10 of 12 items", cut.Find(".pagination-info").TextContent.Replace("\r\n", "").Replace("  ", " ").Trim().Replace("Showing  ", "Showing "));
+        Assert.Contains("Showing 1 to 10 of 12 items", cut.Find(".pagination-info").TextContent);
 
         cut.Find(".search-box input").Input("P1");
         cut.Find(".search-box input").KeyUp();
