@@ -74,7 +74,7 @@ public partial class SsAgentPanel : ComponentBase, IDisposable
 
         // Start streaming
         _isStreaming = true;
-        _cts = new CancellationTokenSource();
+        var cts = _cts = new CancellationTokenSource();
 
         // An empty placeholder reply is added first so the cursor shows before any chunk arrives.
         // Chunks are appended to this same object.
@@ -87,7 +87,7 @@ public partial class SsAgentPanel : ComponentBase, IDisposable
         {
             var contextMessages = BuildContextMessages();
 
-            await foreach (var chunk in AidaClient.StreamAsync(contextMessages, _cts.Token))
+            await foreach (var chunk in AidaClient.StreamAsync(contextMessages, cts.Token))
             {
                 assistantMsg.Content += chunk;
                 // InvokeAsync is used because the stream may resume off the renderer's context.
@@ -104,11 +104,15 @@ public partial class SsAgentPanel : ComponentBase, IDisposable
         finally
         {
             // This runs after success, cancel or error, so OnResponseReceived always fires,
-            // possibly with partial or error text.
+            // possibly with partial or error text. A newer call started after ClearChat keeps its
+            // own streaming state and token source.
             assistantMsg.IsStreaming = false;
-            _isStreaming = false;
-            _cts?.Dispose();
-            _cts = null;
+            if (_cts == cts)
+            {
+                _isStreaming = false;
+                _cts = null;
+            }
+            cts.Dispose();
             await InvokeAsync(StateHasChanged);
             await OnResponseReceived.InvokeAsync(assistantMsg.Content);
         }

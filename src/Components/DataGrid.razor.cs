@@ -431,13 +431,13 @@ public class DataGrid<TItem> : ComponentBase where TItem : class
             builder.AddAttribute(15, "type", "text");
             builder.AddAttribute(16, "class", "form-control form-control-sm");
             builder.AddAttribute(17, "placeholder", "Search...");
-            // Search runs on keyup, after oninput has already written the new text into
-            // searchText.
+            // Search runs on keyup and on input, so text that arrives without a key (a paste,
+            // autofill) also goes back to page 1 and recounts the pages.
             builder.AddAttribute(18, "onkeyup", EventCallback.Factory.Create<KeyboardEventArgs>(this, HandleSearch));
             // Manual two-way binding: SetUpdatesAttributeName makes the renderer treat value as
             // changed by the browser.
             builder.AddAttribute(19, "value", BindConverter.FormatValue(searchText));
-            builder.AddAttribute(20, "oninput", EventCallback.Factory.CreateBinder(this, value => searchText = value, searchText));
+            builder.AddAttribute(20, "oninput", EventCallback.Factory.CreateBinder(this, value => { searchText = value; HandleSearch(); }, searchText));
             builder.SetUpdatesAttributeName("value");
             builder.CloseElement();
             builder.CloseElement();

@@ -24,13 +24,15 @@ public partial class RealTimeNotification : ComponentBase, IAsyncDisposable
     private Timer? pollingTimer;
     private Random random = new();
     private bool IsConnected { get; set; } = false;
+    private bool disposed;
 
     protected override async Task OnInitializedAsync()
     {
         // Simulate connection
         await SimulateConnection();
-        // Polling starts only after the simulated one-second connect delay has finished.
-        StartPolling();
+        // Polling starts only after the simulated one-second connect delay has finished, and not
+        // at all if the component was removed during that delay.
+        if (!disposed) StartPolling();
     }
 
     private async Task SimulateConnection()
@@ -120,6 +122,7 @@ public partial class RealTimeNotification : ComponentBase, IAsyncDisposable
 
     public async ValueTask DisposeAsync()
     {
+        disposed = true;
         if (pollingTimer != null)
         {
             // Disposing the timer stops new ticks. A callback already queued through InvokeAsync

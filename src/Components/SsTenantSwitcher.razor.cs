@@ -188,6 +188,7 @@ public class SsTenantSwitcher : ComponentBase
             // Empty alt marks the image as decorative because the app name is rendered next to it.
             iconBuilder.AddAttribute(3, "alt", "");
             iconBuilder.AddAttribute(4, "style", $"width:{size}px;height:{size}px;");
+            iconBuilder.AddAttribute(4, Scope);
             iconBuilder.CloseElement();
             return;
         }
@@ -196,6 +197,7 @@ public class SsTenantSwitcher : ComponentBase
         iconBuilder.OpenElement(5, "span");
         iconBuilder.AddAttribute(6, "class", "material-icons " + cssClass);
         iconBuilder.AddAttribute(7, "style", $"font-size:{size}px;");
+        iconBuilder.AddAttribute(7, Scope);
         iconBuilder.AddContent(8, name);
         iconBuilder.CloseElement();
     };

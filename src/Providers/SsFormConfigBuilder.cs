@@ -83,6 +83,7 @@ public static class SsFormConfigBuilder
 public sealed class SsMoneyConfig
 {
     public string? CurrencyCode { get; set; }
+    [JsonPropertyName("codeFrom")]
     public string? CurrencyCodeFromKey { get; set; }
     public bool AllowCurrencySelect { get; set; }
     public decimal? Min { get; set; }
@@ -91,8 +92,7 @@ public sealed class SsMoneyConfig
 
     /// <summary>
     /// Web defaults plus case-insensitive matching let "codeFrom" and "allowCurrencySelect" in any
-    /// casing bind. codeFrom does not match CurrencyCodeFromKey by name, so that property stays
-    /// null unless the JSON carries that exact key.
+    /// casing bind. codeFrom binds to CurrencyCodeFromKey through its JSON name.
     /// </summary>
     private static readonly JsonSerializerOptions Options = new(JsonSerializerDefaults.Web)
     {

@@ -12,6 +12,9 @@ public class ViewPersistenceService : IViewPersistenceService
 {
     private readonly IJSRuntime _jsRuntime;
     private readonly Dictionary<string, List<ViewDefinition>> _memoryCache = new();
+    // Entity keys whose stored views could not be read. Their storage is not written over, so a
+    // change made to the empty list in their place does not erase the views stored there.
+    private readonly HashSet<string> _unreadable = new();
 
     public ViewPersistenceService(IJSRuntime jsRuntime)
     {
@@ -31,6 +34,7 @@ public class ViewPersistenceService : IViewPersistenceService
         {
             var storageKey = GetStorageKey(entityKey);
             var json = await _jsRuntime.InvokeAsync<string>("localStorage.getItem", storageKey);
+            _unreadable.Remove(entityKey);
             
             if (!string.IsNullOrEmpty(json))
             {
@@ -43,6 +47,7 @@ public class ViewPersistenceService : IViewPersistenceService
         }
         catch
         {
+            _unreadable.Add(entityKey);
         }
         
         return new List<ViewDefinition>();
@@ -76,7 +81,8 @@ public class ViewPersistenceService : IViewPersistenceService
         {
             var storageKey = GetStorageKey(view.EntityKey);
             var json = JsonSerializer.Serialize(views);
-            await _jsRuntime.InvokeVoidAsync("localStorage.setItem", storageKey, json);
+            if (!_unreadable.Contains(view.EntityKey))
+                await _jsRuntime.InvokeVoidAsync("localStorage.setItem", storageKey, json);
         }
         catch
         {
@@ -94,7 +100,8 @@ public class ViewPersistenceService : IViewPersistenceService
         {
             var storageKey = GetStorageKey(entityKey);
             var json = JsonSerializer.Serialize(views);
-            await _jsRuntime.InvokeVoidAsync("localStorage.setItem", storageKey, json);
+            if (!_unreadable.Contains(entityKey))
+                await _jsRuntime.InvokeVoidAsync("localStorage.setItem", storageKey, json);
         }
         catch
         {
@@ -118,7 +125,8 @@ public class ViewPersistenceService : IViewPersistenceService
         {
             var storageKey = GetStorageKey(entityKey);
             var json = JsonSerializer.Serialize(views);
-            await _jsRuntime.InvokeVoidAsync("localStorage.setItem", storageKey, json);
+            if (!_unreadable.Contains(entityKey))
+                await _jsRuntime.InvokeVoidAsync("localStorage.setItem", storageKey, json);
         }
         catch
         {

@@ -114,5 +114,11 @@ public class DefinitionTests : BunitContext
         var imported = service.ImportView(service.ExportView(stored))!;
         Assert.Equal((stored.Id, "Stored", "Age", true), (imported.Id, imported.Name, imported.Sorts![0].PropertyName, imported.Sorts[0].Descending));
         Assert.Null(service.ImportView("{not json"));
+
+        // Storage that cannot be read is not written over with the empty list in its place.
+        JSInterop.Setup<string>("localStorage.getItem", "melnolia_views_B").SetResult("{not json");
+        JSInterop.SetupVoid("localStorage.setItem", _ => true);
+        await service.SaveViewAsync(new ViewDefinition { Name = "New", EntityKey = "B" });
+        Assert.Empty(JSInterop.Invocations["localStorage.setItem"]);
     }
 }

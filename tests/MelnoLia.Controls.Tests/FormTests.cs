@@ -52,6 +52,7 @@ public class FormTests : TestHost
         Assert.Equal((FormFieldType.Select, """{"options":["true","false"]}"""), (byKey["Member"].Type, byKey["Member"].ConfigJson));
         Assert.Equal((FormFieldType.Toggle, null), (byKey["Agreed"].Type, byKey["Agreed"].ConfigJson));
         Assert.Equal((FormFieldType.Money, """{"codeFrom":"Currency"}"""), (byKey["Budget"].Type, byKey["Budget"].ConfigJson));
+        Assert.Equal("Currency", SsMoneyConfig.Parse(byKey["Budget"].ConfigJson).CurrencyCodeFromKey);
         Assert.Equal((FormFieldType.Date, null), (byKey["Born"].Type, byKey["Born"].ConfigJson));
         Assert.Equal((FormFieldType.Date, """{"includeTime":true}"""), (byKey["Seen"].Type, byKey["Seen"].ConfigJson));
         Assert.Equal((FormFieldType.Text, """{"pattern":"^[a-z]*$","maxLength":20,"multiline":true}"""), (byKey["Notes"].Type, byKey["Notes"].ConfigJson));
@@ -124,6 +125,10 @@ public class FormTests : TestHost
         var rt = Render<SsFieldRichText>(p => p.Add(x => x.Field, Field("""{"maxLength":5}""")).Add(x => x.ValueChanged, (string v) => rich = v));
         await rt.InvokeAsync(() => rt.FindComponent<RadzenHtmlEditor>().Instance.ValueChanged.InvokeAsync("<b>long text</b>"));
         Assert.Equal("<b>lo", rich);
+        rt.Render(p => p.Add(x => x.Value, "<p onclick=\"track()\">Hi <b>there</b></p><script>track()</script>"));
+        rt.WaitForAssertion(() => Assert.Equal("<p>Hi <b>there</b></p>", JSInterop.Invocations["Radzen.innerHTML"][^1].Arguments[1]));
+        rt.Render(p => p.Add(x => x.ReadOnly, true));
+        Assert.Equal("<p>Hi <b>there</b></p>", rt.Find(".ss-field__readonly").InnerHtml);
         Assert.All(new[] { num.Find("label"), sel.Find("label"), ms.Find("label"), rt.Find("label") }, l => Assert.Equal("Amount", l.TextContent));
     }
 

@@ -8,6 +8,7 @@ using MelnoLia.Controls.Components.DynamicList;
 using MelnoLia.Controls.Data;
 using MelnoLia.Controls.Interfaces;
 using MelnoLia.Controls.Models;
+using MelnoLia.Controls.Models.Schema;
 using MelnoLia.Controls.Query;
 using MelnoLia.Controls.Services;
 using MelnoLia.Globalization;
@@ -184,6 +185,20 @@ public class ListTests : TestHost
         cut.WaitForAssertion(() => Assert.Single(cut.FindAll("tr.rz-data-row")));
         Assert.Equal(new SsSort("Age", true), Assert.Single(source.Queries[^1].Sorts));
         Assert.All(source.Queries, q => Assert.Equal("Age", Assert.Single(q.Filters).Key));
+    }
+
+    [Fact]
+    public void SsDynamicList_without_paging_keeps_every_row_after_a_header_sort()
+    {
+        var definition = Providers.ReflectionDefinitionProvider.GetListDefinition(typeof(Person));
+        var source = new AwaitingSource(People(30));
+        var cut = Render<SsDynamicList<Person>>(p => p.Add(x => x.DataSource, source).Add(x => x.Definition,
+            new SsListDefinition { EntityKey = definition.EntityKey, Columns = definition.Columns, Capabilities = new() { AllowPaging = false } }));
+        cut.WaitForAssertion(() => Assert.Equal(30, cut.FindAll("tr.rz-data-row").Count));
+
+        cut.Find("th[data-column-index='1'] > div").Click();
+        cut.WaitForAssertion(() => Assert.Single(source.Queries[^1].Sorts));
+        cut.WaitForAssertion(() => Assert.Equal(30, cut.FindAll("tr.rz-data-row").Count));
     }
 
     [Fact]

@@ -218,8 +218,10 @@ namespace MelnoLia.Controls.Components.DynamicList
             }
 
             // A missing Skip starts at the first row. A missing Top uses the current page size,
-            // for example 25 when the definition or view sets nothing else.
-            await ReloadAsync(new SsQuery(filters, sorts, args.Skip ?? 0, args.Top ?? _pageSize));
+            // for example 25 when the definition or view sets nothing else. With paging off, every
+            // row is asked for, as in BuildQuery.
+            await ReloadAsync(new SsQuery(filters, sorts, args.Skip ?? 0,
+                _definition!.Capabilities.AllowPaging ? args.Top ?? _pageSize : int.MaxValue));
         }
 
         private static SsFilterOperator MapRadzenOperator(FilterOperator? op) => op switch

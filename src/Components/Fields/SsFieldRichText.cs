@@ -1,4 +1,5 @@
 using System.Threading.Tasks;
+using Ganss.Xss;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Components.Rendering;
@@ -26,8 +27,13 @@ public class SsFieldRichText : ComponentBase
     [Inject] private IStringLocalizer<SsStrings> L { get; set; } = null!;
     [Inject] private ICultureContext CultureContext { get; set; } = null!;
 
+    // Stored HTML is cleaned of script and event-handler markup before it is shown, read-only or
+    // in the editor. Text this editor has just reported comes back unchanged, so typing keeps its
+    // caret.
+    private static readonly HtmlSanitizer _sanitizer = new();
     private SsFieldRichTextConfig _config = new();
     private string? _lastConfigJson;
+    private string? _lastReported;
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
@@ -47,7 +53,7 @@ public class SsFieldRichText : ComponentBase
             if (empty)
                 builder.AddMarkupContent(7, "—");
             else
-                builder.AddContent(8, new MarkupString(Value!));
+                builder.AddContent(8, new MarkupString(_sanitizer.Sanitize(Value!)));
             builder.CloseElement();
         }
         else
@@ -56,7 +62,7 @@ public class SsFieldRichText : ComponentBase
             builder.AddAttribute(10, "class", "ss-field__input " + (string.IsNullOrEmpty(ValidationError) ? "" : "ss-field__input--invalid"));
 
             builder.OpenComponent<RadzenHtmlEditor>(11);
-            builder.AddComponentParameter(12, "Value", Value ?? string.Empty);
+            builder.AddComponentParameter(12, "Value", Value is not null && Value == _lastReported ? Value : _sanitizer.Sanitize(Value ?? string.Empty));
             builder.AddComponentParameter(13, "ValueChanged", EventCallback.Factory.Create<string>(this, HandleValueChanged));
             builder.AddComponentParameter(14, "Disabled", IsBusy);
             builder.AddComponentParameter(15, "Style", "height: 200px;");
@@ -98,6 +104,7 @@ public class SsFieldRichText : ComponentBase
     {
         if (_config.MaxLength is { } max && next is not null && next.Length > max)
             next = next[..max];
+        _lastReported = next;
         return ValueChanged.InvokeAsync(next);
     }
 }
