@@ -5,7 +5,7 @@ using MelnoLia.Controls.Models;
 namespace MelnoLia.Controls.Components;
 
 /// <summary>
-/// Permission-per-role matrix editor (AP-05). Renders roles as rows and
+/// Permission-per-role matrix editor. Renders roles as rows and
 /// permissions as columns, each cell a checkbox bound into a supplied
 /// <c>Matrix</c> dictionary keyed by <c>(role, permission)</c>.
 ///

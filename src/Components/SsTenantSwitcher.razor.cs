@@ -6,7 +6,7 @@ using MelnoLia.Controls.Models;
 namespace MelnoLia.Controls.Components;
 
 /// <summary>
-/// Control tenant switcher for AP-06. Dropdown lists every app the
+/// Control tenant switcher. Dropdown lists every app the
 /// caller has a membership in; selecting a different app fires
 /// <see cref="OnSwitch"/> so the host can switch to the picked app.
 ///
