@@ -1,292 +1,296 @@
 using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Rendering;
+using Microsoft.AspNetCore.Components.Web;
+using Radzen;
+using Radzen.Blazor;
 using MelnoLia.Controls.Models;
 
 namespace MelnoLia.Controls.Components;
 
-public class SsAppMembershipTable : Microsoft.AspNetCore.Components.ComponentBase
+public class SsAppMembershipTable : ComponentBase
 {
-    protected override void BuildRenderTree(global::Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
-        __builder.OpenElement(0, "div");
-        __builder.AddAttribute(1, "class", "ss-mt");
+        builder.OpenElement(0, "div");
+        builder.AddAttribute(1, "class", "ss-mt");
         // This attribute is the scope marker for the component's own CSS. Every element this
         // component writes carries the same marker so the scoped styles match. Child components do
         // not get it unless they use ::deep.
-        __builder.AddAttribute(2, "b-z6xvnkvq2m");
+        builder.AddAttribute(2, "b-z6xvnkvq2m");
         // SsAdaptiveList switches between the GridView fragment and CardTemplate. It handles the
         // empty and loading states, using EmptyMessage and the "group_off" icon.
-        __builder.OpenComponent<global::MelnoLia.Controls.Components.SsAdaptiveList<global::MelnoLia.Controls.Models.MembershipRowVm>>(3);
-        __builder.AddComponentParameter(4, "Items", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::System.Collections.Generic.IEnumerable<global::MelnoLia.Controls.Models.MembershipRowVm>?>(SortedItems));
-        __builder.AddComponentParameter(5, "IsLoading", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Boolean>(IsLoading));
-        __builder.AddComponentParameter(6, "EmptyMessage", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.String>(EmptyMessage));
-        __builder.AddComponentParameter(7, "EmptyIcon", (object)"group_off");
-        __builder.AddComponentParameter(8, "SortOptions", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::System.Collections.Generic.List<global::MelnoLia.Controls.Models.SsSortOption>>(_sortOptions));
+        builder.OpenComponent<SsAdaptiveList<MembershipRowVm>>(3);
+        builder.AddComponentParameter(4, "Items", SortedItems);
+        builder.AddComponentParameter(5, "IsLoading", IsLoading);
+        builder.AddComponentParameter(6, "EmptyMessage", EmptyMessage);
+        builder.AddComponentParameter(7, "EmptyIcon", "group_off");
+        builder.AddComponentParameter(8, "SortOptions", _sortOptions);
         // The grid gets the rows that SsAdaptiveList hands over, not Items directly. The grid does
         // its own sorting and paging on those rows, showing 20 rows per page.
-        __builder.AddAttribute(9, "GridView", (global::Microsoft.AspNetCore.Components.RenderFragment<global::System.Collections.Generic.IEnumerable<global::MelnoLia.Controls.Models.MembershipRowVm>>)((rows) => (__builder2) =>
+        builder.AddAttribute(9, "GridView", (RenderFragment<IEnumerable<MembershipRowVm>>)(rows => gridBuilder =>
         {
-            __builder2.OpenComponent<global::Radzen.Blazor.RadzenDataGrid<global::MelnoLia.Controls.Models.MembershipRowVm>>(10);
-            __builder2.AddComponentParameter(11, "Data", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::System.Collections.Generic.IEnumerable<global::MelnoLia.Controls.Models.MembershipRowVm>>(rows));
-            __builder2.AddComponentParameter(12, "AllowSorting", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Boolean>(true));
-            __builder2.AddComponentParameter(13, "AllowFiltering", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Boolean>(false));
-            __builder2.AddComponentParameter(14, "AllowPaging", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Boolean>(true));
-            __builder2.AddComponentParameter(15, "PageSize", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Int32>(20));
-            __builder2.AddComponentParameter(16, "Density", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Radzen.Density>(global::Radzen.Density.Compact));
-            __builder2.AddComponentParameter(17, "class", (object)"ss-mt__grid");
-            __builder2.AddAttribute(18, "Columns", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder3) =>
+            gridBuilder.OpenComponent<RadzenDataGrid<MembershipRowVm>>(10);
+            gridBuilder.AddComponentParameter(11, "Data", rows);
+            gridBuilder.AddComponentParameter(12, "AllowSorting", true);
+            gridBuilder.AddComponentParameter(13, "AllowFiltering", false);
+            gridBuilder.AddComponentParameter(14, "AllowPaging", true);
+            gridBuilder.AddComponentParameter(15, "PageSize", 20);
+            gridBuilder.AddComponentParameter(16, "Density", Density.Compact);
+            gridBuilder.AddComponentParameter(17, "class", "ss-mt__grid");
+            gridBuilder.AddAttribute(18, "Columns", (RenderFragment)(columnsBuilder =>
             {
-                __builder3.OpenComponent<global::Radzen.Blazor.RadzenDataGridColumn<global::MelnoLia.Controls.Models.MembershipRowVm>>(19);
-                __builder3.AddComponentParameter(20, "Title", (object)"User");
+                columnsBuilder.OpenComponent<RadzenDataGridColumn<MembershipRowVm>>(19);
+                columnsBuilder.AddComponentParameter(20, "Title", "User");
                 // Property names the MembershipRowVm member that the grid sorts on. The Template
                 // only controls what is displayed, so this column sorts by DisplayName, not by the
                 // text shown.
-                __builder3.AddComponentParameter(21, "Property", (object)"DisplayName");
-                __builder3.AddComponentParameter(22, "Width", (object)"280px");
-                __builder3.AddAttribute(23, "Template", (global::Microsoft.AspNetCore.Components.RenderFragment<global::MelnoLia.Controls.Models.MembershipRowVm>)((row) => (__builder4) =>
+                columnsBuilder.AddComponentParameter(21, "Property", "DisplayName");
+                columnsBuilder.AddComponentParameter(22, "Width", "280px");
+                columnsBuilder.AddAttribute(23, "Template", (RenderFragment<MembershipRowVm>)(row => cellBuilder =>
                 {
-                    __builder4.OpenElement(24, "div");
-                    __builder4.AddAttribute(25, "class", "ss-mt__user-cell");
-                    __builder4.AddAttribute(26, "b-z6xvnkvq2m");
+                    cellBuilder.OpenElement(24, "div");
+                    cellBuilder.AddAttribute(25, "class", "ss-mt__user-cell");
+                    cellBuilder.AddAttribute(26, "b-z6xvnkvq2m");
                     if (!string.IsNullOrEmpty(row.AvatarUrl))
                     {
-                        __builder4.OpenElement(27, "img");
-                        __builder4.AddAttribute(28, "src", row.AvatarUrl);
+                        cellBuilder.OpenElement(27, "img");
+                        cellBuilder.AddAttribute(28, "src", row.AvatarUrl);
                         // The alt text falls back to Email only when DisplayName is null. An empty
                         // DisplayName gives an empty alt, unlike the shown name just below, which
                         // also falls back when the name is empty.
-                        __builder4.AddAttribute(29, "alt", row.DisplayName ?? row.Email);
-                        __builder4.AddAttribute(30, "class", "ss-mt__avatar");
-                        __builder4.AddAttribute(31, "b-z6xvnkvq2m");
-                        __builder4.CloseElement();
+                        cellBuilder.AddAttribute(29, "alt", row.DisplayName ?? row.Email);
+                        cellBuilder.AddAttribute(30, "class", "ss-mt__avatar");
+                        cellBuilder.AddAttribute(31, "b-z6xvnkvq2m");
+                        cellBuilder.CloseElement();
                     }
                     else
                     {
-                        __builder4.OpenElement(32, "div");
-                        __builder4.AddAttribute(33, "class", "ss-mt__avatar ss-mt__avatar--initials");
-                        __builder4.AddAttribute(34, "b-z6xvnkvq2m");
-                        __builder4.AddContent(35, GetInitials(row));
-                        __builder4.CloseElement();
+                        cellBuilder.OpenElement(32, "div");
+                        cellBuilder.AddAttribute(33, "class", "ss-mt__avatar ss-mt__avatar--initials");
+                        cellBuilder.AddAttribute(34, "b-z6xvnkvq2m");
+                        cellBuilder.AddContent(35, GetInitials(row));
+                        cellBuilder.CloseElement();
                     }
 
-                    __builder4.OpenElement(36, "div");
-                    __builder4.AddAttribute(37, "class", "ss-mt__user-info");
-                    __builder4.AddAttribute(38, "b-z6xvnkvq2m");
-                    __builder4.OpenElement(39, "span");
-                    __builder4.AddAttribute(40, "class", "ss-mt__user-name");
-                    __builder4.AddAttribute(41, "b-z6xvnkvq2m");
+                    cellBuilder.OpenElement(36, "div");
+                    cellBuilder.AddAttribute(37, "class", "ss-mt__user-info");
+                    cellBuilder.AddAttribute(38, "b-z6xvnkvq2m");
+                    cellBuilder.OpenElement(39, "span");
+                    cellBuilder.AddAttribute(40, "class", "ss-mt__user-name");
+                    cellBuilder.AddAttribute(41, "b-z6xvnkvq2m");
                     // When there is no display name, the email takes the name slot. The separate
                     // email line below is then left out so the address is not shown twice.
-                    __builder4.AddContent(42, string.IsNullOrEmpty(row.DisplayName) ? row.Email : row.DisplayName);
-                    __builder4.CloseElement();
+                    cellBuilder.AddContent(42, string.IsNullOrEmpty(row.DisplayName) ? row.Email : row.DisplayName);
+                    cellBuilder.CloseElement();
                     if (!string.IsNullOrEmpty(row.DisplayName))
                     {
-                        __builder4.OpenElement(43, "span");
-                        __builder4.AddAttribute(44, "class", "ss-mt__user-email");
-                        __builder4.AddAttribute(45, "b-z6xvnkvq2m");
-                        __builder4.AddContent(46, row.Email);
-                        __builder4.CloseElement();
+                        cellBuilder.OpenElement(43, "span");
+                        cellBuilder.AddAttribute(44, "class", "ss-mt__user-email");
+                        cellBuilder.AddAttribute(45, "b-z6xvnkvq2m");
+                        cellBuilder.AddContent(46, row.Email);
+                        cellBuilder.CloseElement();
                     }
-                    __builder4.CloseElement();
-                    __builder4.CloseElement();
+                    cellBuilder.CloseElement();
+                    cellBuilder.CloseElement();
                 }));
-                __builder3.CloseComponent();
-                __builder3.AddMarkupContent(47, "\n\n                    ");
-                __builder3.OpenComponent<global::Radzen.Blazor.RadzenDataGridColumn<global::MelnoLia.Controls.Models.MembershipRowVm>>(48);
-                __builder3.AddComponentParameter(49, "Title", (object)"Role");
-                __builder3.AddComponentParameter(50, "Property", (object)"Role");
-                __builder3.AddComponentParameter(51, "Width", (object)"140px");
-                __builder3.AddAttribute(52, "Template", (global::Microsoft.AspNetCore.Components.RenderFragment<global::MelnoLia.Controls.Models.MembershipRowVm>)((row) => (__builder4) =>
+                columnsBuilder.CloseComponent();
+                columnsBuilder.AddMarkupContent(47, "\n\n                    ");
+                columnsBuilder.OpenComponent<RadzenDataGridColumn<MembershipRowVm>>(48);
+                columnsBuilder.AddComponentParameter(49, "Title", "Role");
+                columnsBuilder.AddComponentParameter(50, "Property", "Role");
+                columnsBuilder.AddComponentParameter(51, "Width", "140px");
+                columnsBuilder.AddAttribute(52, "Template", (RenderFragment<MembershipRowVm>)(row => cellBuilder =>
                 {
-                    __builder4.OpenElement(53, "span");
+                    cellBuilder.OpenElement(53, "span");
                     // The role is lower-cased to make the pill's modifier class, for example
                     // "Admin" becomes "ss-mt__role-pill--admin". The style sheet must use the
                     // lower-case form. A Role of null would throw here. The same rule applies in
                     // the card view.
-                    __builder4.AddAttribute(54, "class", "ss-mt__role-pill ss-mt__role-pill--" + row.Role.ToLowerInvariant());
-                    __builder4.AddAttribute(55, "b-z6xvnkvq2m");
-                    __builder4.AddContent(56, row.Role);
-                    __builder4.CloseElement();
+                    cellBuilder.AddAttribute(54, "class", "ss-mt__role-pill ss-mt__role-pill--" + row.Role.ToLowerInvariant());
+                    cellBuilder.AddAttribute(55, "b-z6xvnkvq2m");
+                    cellBuilder.AddContent(56, row.Role);
+                    cellBuilder.CloseElement();
                 }));
-                __builder3.CloseComponent();
-                __builder3.AddMarkupContent(57, "\n\n                    ");
-                __builder3.OpenComponent<global::Radzen.Blazor.RadzenDataGridColumn<global::MelnoLia.Controls.Models.MembershipRowVm>>(58);
-                __builder3.AddComponentParameter(59, "Title", (object)"Status");
-                __builder3.AddComponentParameter(60, "Property", (object)"Status");
-                __builder3.AddComponentParameter(61, "Width", (object)"130px");
-                __builder3.AddAttribute(62, "Template", (global::Microsoft.AspNetCore.Components.RenderFragment<global::MelnoLia.Controls.Models.MembershipRowVm>)((row) => (__builder4) =>
+                columnsBuilder.CloseComponent();
+                columnsBuilder.AddMarkupContent(57, "\n\n                    ");
+                columnsBuilder.OpenComponent<RadzenDataGridColumn<MembershipRowVm>>(58);
+                columnsBuilder.AddComponentParameter(59, "Title", "Status");
+                columnsBuilder.AddComponentParameter(60, "Property", "Status");
+                columnsBuilder.AddComponentParameter(61, "Width", "130px");
+                columnsBuilder.AddAttribute(62, "Template", (RenderFragment<MembershipRowVm>)(row => cellBuilder =>
                 {
-                    __builder4.OpenElement(63, "span");
-                    __builder4.AddAttribute(64, "class", "ss-mt__status-pill ss-mt__status-pill--" + StatusKey(row.Status));
-                    __builder4.AddAttribute(65, "b-z6xvnkvq2m");
-                    __builder4.AddMarkupContent(66, "<span class=\"ss-mt__status-dot\" b-z6xvnkvq2m></span>\n                                ");
-                    __builder4.AddContent(67, StatusLabel(row.Status));
-                    __builder4.CloseElement();
+                    cellBuilder.OpenElement(63, "span");
+                    cellBuilder.AddAttribute(64, "class", "ss-mt__status-pill ss-mt__status-pill--" + StatusKey(row.Status));
+                    cellBuilder.AddAttribute(65, "b-z6xvnkvq2m");
+                    cellBuilder.AddMarkupContent(66, "<span class=\"ss-mt__status-dot\" b-z6xvnkvq2m></span>\n                                ");
+                    cellBuilder.AddContent(67, StatusLabel(row.Status));
+                    cellBuilder.CloseElement();
                 }));
-                __builder3.CloseComponent();
-                __builder3.AddMarkupContent(68, "\n\n                    ");
-                __builder3.OpenComponent<global::Radzen.Blazor.RadzenDataGridColumn<global::MelnoLia.Controls.Models.MembershipRowVm>>(69);
-                __builder3.AddComponentParameter(70, "Title", (object)"Last login");
+                columnsBuilder.CloseComponent();
+                columnsBuilder.AddMarkupContent(68, "\n\n                    ");
+                columnsBuilder.OpenComponent<RadzenDataGridColumn<MembershipRowVm>>(69);
+                columnsBuilder.AddComponentParameter(70, "Title", "Last login");
                 // This column sorts on the raw LastLoginAt value, not on the relative text such as
                 // "3d ago".
-                __builder3.AddComponentParameter(71, "Property", (object)"LastLoginAt");
-                __builder3.AddComponentParameter(72, "Width", (object)"160px");
-                __builder3.AddAttribute(73, "Template", (global::Microsoft.AspNetCore.Components.RenderFragment<global::MelnoLia.Controls.Models.MembershipRowVm>)((row) => (__builder4) =>
+                columnsBuilder.AddComponentParameter(71, "Property", "LastLoginAt");
+                columnsBuilder.AddComponentParameter(72, "Width", "160px");
+                columnsBuilder.AddAttribute(73, "Template", (RenderFragment<MembershipRowVm>)(row => cellBuilder =>
                 {
-                    __builder4.OpenElement(74, "span");
-                    __builder4.AddAttribute(75, "class", "ss-mt__muted");
-                    __builder4.AddAttribute(76, "b-z6xvnkvq2m");
-                    __builder4.AddContent(77, FormatDate(row.LastLoginAt));
-                    __builder4.CloseElement();
+                    cellBuilder.OpenElement(74, "span");
+                    cellBuilder.AddAttribute(75, "class", "ss-mt__muted");
+                    cellBuilder.AddAttribute(76, "b-z6xvnkvq2m");
+                    cellBuilder.AddContent(77, FormatDate(row.LastLoginAt));
+                    cellBuilder.CloseElement();
                 }));
-                __builder3.CloseComponent();
-                __builder3.AddMarkupContent(78, "\n\n                    ");
-                __builder3.OpenComponent<global::Radzen.Blazor.RadzenDataGridColumn<global::MelnoLia.Controls.Models.MembershipRowVm>>(79);
+                columnsBuilder.CloseComponent();
+                columnsBuilder.AddMarkupContent(78, "\n\n                    ");
+                columnsBuilder.OpenComponent<RadzenDataGridColumn<MembershipRowVm>>(79);
                 // This is the actions column. It has no Property, so sorting and filtering are
                 // turned off.
-                __builder3.AddComponentParameter(80, "Title", (object)"");
-                __builder3.AddComponentParameter(81, "Width", (object)"120px");
-                __builder3.AddComponentParameter(82, "Sortable", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Boolean>(false));
-                __builder3.AddComponentParameter(83, "Filterable", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Boolean>(false));
-                __builder3.AddAttribute(84, "Template", (global::Microsoft.AspNetCore.Components.RenderFragment<global::MelnoLia.Controls.Models.MembershipRowVm>)((row) => (__builder4) =>
+                columnsBuilder.AddComponentParameter(80, "Title", "");
+                columnsBuilder.AddComponentParameter(81, "Width", "120px");
+                columnsBuilder.AddComponentParameter(82, "Sortable", false);
+                columnsBuilder.AddComponentParameter(83, "Filterable", false);
+                columnsBuilder.AddAttribute(84, "Template", (RenderFragment<MembershipRowVm>)(row => cellBuilder =>
                 {
-                    __builder4.OpenComponent<global::Radzen.Blazor.RadzenStack>(85);
-                    __builder4.AddComponentParameter(86, "Orientation", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Radzen.Orientation>(global::Radzen.Orientation.Horizontal));
-                    __builder4.AddComponentParameter(87, "Gap", (object)"0.25rem");
-                    __builder4.AddComponentParameter(88, "JustifyContent", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Radzen.JustifyContent>(global::Radzen.JustifyContent.End));
-                    __builder4.AddAttribute(89, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder5) =>
+                    cellBuilder.OpenComponent<RadzenStack>(85);
+                    cellBuilder.AddComponentParameter(86, "Orientation", Orientation.Horizontal);
+                    cellBuilder.AddComponentParameter(87, "Gap", "0.25rem");
+                    cellBuilder.AddComponentParameter(88, "JustifyContent", JustifyContent.End);
+                    cellBuilder.AddAttribute(89, "ChildContent", (RenderFragment)(stackBuilder =>
                     {
-                        __builder5.OpenComponent<global::Radzen.Blazor.RadzenButton>(90);
-                        __builder5.AddComponentParameter(91, "Icon", (object)"manage_accounts");
-                        __builder5.AddComponentParameter(92, "ButtonStyle", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Radzen.ButtonStyle>(global::Radzen.ButtonStyle.Light));
-                        __builder5.AddComponentParameter(93, "Size", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Radzen.ButtonSize>(global::Radzen.ButtonSize.Small));
-                        __builder5.AddComponentParameter(94, "title", (object)"Change role");
+                        stackBuilder.OpenComponent<RadzenButton>(90);
+                        stackBuilder.AddComponentParameter(91, "Icon", "manage_accounts");
+                        stackBuilder.AddComponentParameter(92, "ButtonStyle", ButtonStyle.Light);
+                        stackBuilder.AddComponentParameter(93, "Size", ButtonSize.Small);
+                        stackBuilder.AddComponentParameter(94, "title", "Change role");
                         // The lambda captures this row, so the callback reports the member that
                         // was clicked. InvokeChangeRole passes the row to OnChangeRole. If the
                         // parent has not set a delegate, invoking it does nothing.
-                        __builder5.AddComponentParameter(95, "Click", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Microsoft.AspNetCore.Components.EventCallback<global::Microsoft.AspNetCore.Components.Web.MouseEventArgs>>(global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<global::Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, () => InvokeChangeRole(row))));
-                        __builder5.CloseComponent();
-                        __builder5.AddMarkupContent(96, "\n                                ");
-                        __builder5.OpenComponent<global::Radzen.Blazor.RadzenButton>(97);
-                        __builder5.AddComponentParameter(98, "Icon", (object)"person_remove");
-                        __builder5.AddComponentParameter(99, "ButtonStyle", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Radzen.ButtonStyle>(global::Radzen.ButtonStyle.Light));
-                        __builder5.AddComponentParameter(100, "Size", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Radzen.ButtonSize>(global::Radzen.ButtonSize.Small));
-                        __builder5.AddComponentParameter(101, "title", (object)"Remove member");
-                        __builder5.AddComponentParameter(102, "Click", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Microsoft.AspNetCore.Components.EventCallback<global::Microsoft.AspNetCore.Components.Web.MouseEventArgs>>(global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<global::Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, () => InvokeRemove(row))));
-                        __builder5.CloseComponent();
+                        stackBuilder.AddComponentParameter(95, "Click", EventCallback.Factory.Create<MouseEventArgs>(this, () => InvokeChangeRole(row)));
+                        stackBuilder.CloseComponent();
+                        stackBuilder.AddMarkupContent(96, "\n                                ");
+                        stackBuilder.OpenComponent<RadzenButton>(97);
+                        stackBuilder.AddComponentParameter(98, "Icon", "person_remove");
+                        stackBuilder.AddComponentParameter(99, "ButtonStyle", ButtonStyle.Light);
+                        stackBuilder.AddComponentParameter(100, "Size", ButtonSize.Small);
+                        stackBuilder.AddComponentParameter(101, "title", "Remove member");
+                        stackBuilder.AddComponentParameter(102, "Click", EventCallback.Factory.Create<MouseEventArgs>(this, () => InvokeRemove(row)));
+                        stackBuilder.CloseComponent();
                     }));
-                    __builder4.CloseComponent();
+                    cellBuilder.CloseComponent();
                 }));
-                __builder3.CloseComponent();
+                columnsBuilder.CloseComponent();
             }));
-            __builder2.CloseComponent();
+            gridBuilder.CloseComponent();
         }));
         // The card view has the same content as the grid row: avatar, name or email, role, status,
         // last login and the same two actions. A change to one layout usually needs the same
         // change in the other.
-        __builder.AddAttribute(103, "CardTemplate", (global::Microsoft.AspNetCore.Components.RenderFragment<global::MelnoLia.Controls.Models.MembershipRowVm>)((row) => (__builder2) =>
+        builder.AddAttribute(103, "CardTemplate", (RenderFragment<MembershipRowVm>)(row => cardBuilder =>
         {
-            __builder2.OpenElement(104, "div");
-            __builder2.AddAttribute(105, "class", "ss-mt__card");
-            __builder2.AddAttribute(106, "b-z6xvnkvq2m");
-            __builder2.OpenElement(107, "div");
-            __builder2.AddAttribute(108, "class", "ss-mt__card-head");
-            __builder2.AddAttribute(109, "b-z6xvnkvq2m");
+            cardBuilder.OpenElement(104, "div");
+            cardBuilder.AddAttribute(105, "class", "ss-mt__card");
+            cardBuilder.AddAttribute(106, "b-z6xvnkvq2m");
+            cardBuilder.OpenElement(107, "div");
+            cardBuilder.AddAttribute(108, "class", "ss-mt__card-head");
+            cardBuilder.AddAttribute(109, "b-z6xvnkvq2m");
             if (!string.IsNullOrEmpty(row.AvatarUrl))
             {
-                __builder2.OpenElement(110, "img");
-                __builder2.AddAttribute(111, "src", row.AvatarUrl);
-                __builder2.AddAttribute(112, "alt", row.DisplayName ?? row.Email);
+                cardBuilder.OpenElement(110, "img");
+                cardBuilder.AddAttribute(111, "src", row.AvatarUrl);
+                cardBuilder.AddAttribute(112, "alt", row.DisplayName ?? row.Email);
                 // The "--lg" modifier makes the card avatar larger than the grid one. It is added
                 // to both the image and the initials fallback.
-                __builder2.AddAttribute(113, "class", "ss-mt__avatar ss-mt__avatar--lg");
-                __builder2.AddAttribute(114, "b-z6xvnkvq2m");
-                __builder2.CloseElement();
+                cardBuilder.AddAttribute(113, "class", "ss-mt__avatar ss-mt__avatar--lg");
+                cardBuilder.AddAttribute(114, "b-z6xvnkvq2m");
+                cardBuilder.CloseElement();
             }
             else
             {
-                __builder2.OpenElement(115, "div");
-                __builder2.AddAttribute(116, "class", "ss-mt__avatar ss-mt__avatar--lg ss-mt__avatar--initials");
-                __builder2.AddAttribute(117, "b-z6xvnkvq2m");
-                __builder2.AddContent(118, GetInitials(row));
-                __builder2.CloseElement();
+                cardBuilder.OpenElement(115, "div");
+                cardBuilder.AddAttribute(116, "class", "ss-mt__avatar ss-mt__avatar--lg ss-mt__avatar--initials");
+                cardBuilder.AddAttribute(117, "b-z6xvnkvq2m");
+                cardBuilder.AddContent(118, GetInitials(row));
+                cardBuilder.CloseElement();
             }
 
-            __builder2.OpenElement(119, "div");
-            __builder2.AddAttribute(120, "class", "ss-mt__card-info");
-            __builder2.AddAttribute(121, "b-z6xvnkvq2m");
-            __builder2.OpenElement(122, "span");
-            __builder2.AddAttribute(123, "class", "ss-mt__user-name");
-            __builder2.AddAttribute(124, "b-z6xvnkvq2m");
-            __builder2.AddContent(125, string.IsNullOrEmpty(row.DisplayName) ? row.Email : row.DisplayName);
-            __builder2.CloseElement();
+            cardBuilder.OpenElement(119, "div");
+            cardBuilder.AddAttribute(120, "class", "ss-mt__card-info");
+            cardBuilder.AddAttribute(121, "b-z6xvnkvq2m");
+            cardBuilder.OpenElement(122, "span");
+            cardBuilder.AddAttribute(123, "class", "ss-mt__user-name");
+            cardBuilder.AddAttribute(124, "b-z6xvnkvq2m");
+            cardBuilder.AddContent(125, string.IsNullOrEmpty(row.DisplayName) ? row.Email : row.DisplayName);
+            cardBuilder.CloseElement();
             if (!string.IsNullOrEmpty(row.DisplayName))
             {
-                __builder2.OpenElement(126, "span");
-                __builder2.AddAttribute(127, "class", "ss-mt__user-email");
-                __builder2.AddAttribute(128, "b-z6xvnkvq2m");
-                __builder2.AddContent(129, row.Email);
-                __builder2.CloseElement();
+                cardBuilder.OpenElement(126, "span");
+                cardBuilder.AddAttribute(127, "class", "ss-mt__user-email");
+                cardBuilder.AddAttribute(128, "b-z6xvnkvq2m");
+                cardBuilder.AddContent(129, row.Email);
+                cardBuilder.CloseElement();
             }
-            __builder2.CloseElement();
-            __builder2.CloseElement();
-            __builder2.AddMarkupContent(130, "\n                ");
-            __builder2.OpenElement(131, "div");
-            __builder2.AddAttribute(132, "class", "ss-mt__card-meta");
-            __builder2.AddAttribute(133, "b-z6xvnkvq2m");
-            __builder2.OpenElement(134, "span");
-            __builder2.AddAttribute(135, "class", "ss-mt__role-pill ss-mt__role-pill--" + row.Role.ToLowerInvariant());
-            __builder2.AddAttribute(136, "b-z6xvnkvq2m");
-            __builder2.AddContent(137, row.Role);
-            __builder2.CloseElement();
-            __builder2.AddMarkupContent(138, "\n                    ");
-            __builder2.OpenElement(139, "span");
-            __builder2.AddAttribute(140, "class", "ss-mt__status-pill ss-mt__status-pill--" + StatusKey(row.Status));
-            __builder2.AddAttribute(141, "b-z6xvnkvq2m");
-            __builder2.AddMarkupContent(142, "<span class=\"ss-mt__status-dot\" b-z6xvnkvq2m></span>\n                        ");
-            __builder2.AddContent(143, StatusLabel(row.Status));
-            __builder2.CloseElement();
-            __builder2.CloseElement();
-            __builder2.AddMarkupContent(144, "\n                ");
-            __builder2.OpenElement(145, "div");
-            __builder2.AddAttribute(146, "class", "ss-mt__card-footer");
-            __builder2.AddAttribute(147, "b-z6xvnkvq2m");
-            __builder2.OpenElement(148, "span");
-            __builder2.AddAttribute(149, "class", "ss-mt__muted");
-            __builder2.AddAttribute(150, "b-z6xvnkvq2m");
+            cardBuilder.CloseElement();
+            cardBuilder.CloseElement();
+            cardBuilder.AddMarkupContent(130, "\n                ");
+            cardBuilder.OpenElement(131, "div");
+            cardBuilder.AddAttribute(132, "class", "ss-mt__card-meta");
+            cardBuilder.AddAttribute(133, "b-z6xvnkvq2m");
+            cardBuilder.OpenElement(134, "span");
+            cardBuilder.AddAttribute(135, "class", "ss-mt__role-pill ss-mt__role-pill--" + row.Role.ToLowerInvariant());
+            cardBuilder.AddAttribute(136, "b-z6xvnkvq2m");
+            cardBuilder.AddContent(137, row.Role);
+            cardBuilder.CloseElement();
+            cardBuilder.AddMarkupContent(138, "\n                    ");
+            cardBuilder.OpenElement(139, "span");
+            cardBuilder.AddAttribute(140, "class", "ss-mt__status-pill ss-mt__status-pill--" + StatusKey(row.Status));
+            cardBuilder.AddAttribute(141, "b-z6xvnkvq2m");
+            cardBuilder.AddMarkupContent(142, "<span class=\"ss-mt__status-dot\" b-z6xvnkvq2m></span>\n                        ");
+            cardBuilder.AddContent(143, StatusLabel(row.Status));
+            cardBuilder.CloseElement();
+            cardBuilder.CloseElement();
+            cardBuilder.AddMarkupContent(144, "\n                ");
+            cardBuilder.OpenElement(145, "div");
+            cardBuilder.AddAttribute(146, "class", "ss-mt__card-footer");
+            cardBuilder.AddAttribute(147, "b-z6xvnkvq2m");
+            cardBuilder.OpenElement(148, "span");
+            cardBuilder.AddAttribute(149, "class", "ss-mt__muted");
+            cardBuilder.AddAttribute(150, "b-z6xvnkvq2m");
             // A literal string passed to AddContent is written as text, not as markup.
-            __builder2.AddContent(151, "Last login: ");
-            __builder2.AddContent(152, FormatDate(row.LastLoginAt));
-            __builder2.CloseElement();
-            __builder2.AddMarkupContent(153, "\n                    ");
-            __builder2.OpenComponent<global::Radzen.Blazor.RadzenStack>(154);
-            __builder2.AddComponentParameter(155, "Orientation", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Radzen.Orientation>(global::Radzen.Orientation.Horizontal));
-            __builder2.AddComponentParameter(156, "Gap", (object)"0.25rem");
-            __builder2.AddAttribute(157, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder3) =>
+            cardBuilder.AddContent(151, "Last login: ");
+            cardBuilder.AddContent(152, FormatDate(row.LastLoginAt));
+            cardBuilder.CloseElement();
+            cardBuilder.AddMarkupContent(153, "\n                    ");
+            cardBuilder.OpenComponent<RadzenStack>(154);
+            cardBuilder.AddComponentParameter(155, "Orientation", Orientation.Horizontal);
+            cardBuilder.AddComponentParameter(156, "Gap", "0.25rem");
+            cardBuilder.AddAttribute(157, "ChildContent", (RenderFragment)(stackBuilder =>
             {
-                __builder3.OpenComponent<global::Radzen.Blazor.RadzenButton>(158);
-                __builder3.AddComponentParameter(159, "Icon", (object)"manage_accounts");
-                __builder3.AddComponentParameter(160, "ButtonStyle", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Radzen.ButtonStyle>(global::Radzen.ButtonStyle.Light));
-                __builder3.AddComponentParameter(161, "Size", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Radzen.ButtonSize>(global::Radzen.ButtonSize.Small));
-                __builder3.AddComponentParameter(162, "title", (object)"Change role");
-                __builder3.AddComponentParameter(163, "Click", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Microsoft.AspNetCore.Components.EventCallback<global::Microsoft.AspNetCore.Components.Web.MouseEventArgs>>(global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<global::Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, () => InvokeChangeRole(row))));
-                __builder3.CloseComponent();
-                __builder3.AddMarkupContent(164, "\n                        ");
-                __builder3.OpenComponent<global::Radzen.Blazor.RadzenButton>(165);
-                __builder3.AddComponentParameter(166, "Icon", (object)"person_remove");
-                __builder3.AddComponentParameter(167, "ButtonStyle", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Radzen.ButtonStyle>(global::Radzen.ButtonStyle.Light));
-                __builder3.AddComponentParameter(168, "Size", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Radzen.ButtonSize>(global::Radzen.ButtonSize.Small));
-                __builder3.AddComponentParameter(169, "title", (object)"Remove member");
-                __builder3.AddComponentParameter(170, "Click", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Microsoft.AspNetCore.Components.EventCallback<global::Microsoft.AspNetCore.Components.Web.MouseEventArgs>>(global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<global::Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, () => InvokeRemove(row))));
-                __builder3.CloseComponent();
+                stackBuilder.OpenComponent<RadzenButton>(158);
+                stackBuilder.AddComponentParameter(159, "Icon", "manage_accounts");
+                stackBuilder.AddComponentParameter(160, "ButtonStyle", ButtonStyle.Light);
+                stackBuilder.AddComponentParameter(161, "Size", ButtonSize.Small);
+                stackBuilder.AddComponentParameter(162, "title", "Change role");
+                stackBuilder.AddComponentParameter(163, "Click", EventCallback.Factory.Create<MouseEventArgs>(this, () => InvokeChangeRole(row)));
+                stackBuilder.CloseComponent();
+                stackBuilder.AddMarkupContent(164, "\n                        ");
+                stackBuilder.OpenComponent<RadzenButton>(165);
+                stackBuilder.AddComponentParameter(166, "Icon", "person_remove");
+                stackBuilder.AddComponentParameter(167, "ButtonStyle", ButtonStyle.Light);
+                stackBuilder.AddComponentParameter(168, "Size", ButtonSize.Small);
+                stackBuilder.AddComponentParameter(169, "title", "Remove member");
+                stackBuilder.AddComponentParameter(170, "Click", EventCallback.Factory.Create<MouseEventArgs>(this, () => InvokeRemove(row)));
+                stackBuilder.CloseComponent();
             }));
-            __builder2.CloseComponent();
-            __builder2.CloseElement();
-            __builder2.CloseElement();
+            cardBuilder.CloseComponent();
+            cardBuilder.CloseElement();
+            cardBuilder.CloseElement();
         }));
         // The card view has no headers, so its sort bar reorders the rows here.
-        __builder.AddComponentParameter(171, "OnSortChanged", (object)global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<global::MelnoLia.Controls.Models.SsSortChangedArgs>(this, HandleSortChanged));
-        __builder.CloseComponent();
-        __builder.CloseElement();
+        builder.AddComponentParameter(171, "OnSortChanged", EventCallback.Factory.Create<SsSortChangedArgs>(this, HandleSortChanged));
+        builder.CloseComponent();
+        builder.CloseElement();
     }
 
     [Parameter]
