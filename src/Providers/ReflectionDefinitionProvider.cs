@@ -33,7 +33,7 @@ public static class ReflectionDefinitionProvider
 
         // Las propiedades referenciadas por MoneyAttribute.CodeFrom se ocultan por defecto
         // si no tienen Display: son auxiliares del valor monetario padre.
-        var hideDefaultsHashSet = props
+        var hiddenCodeFroms = props
             .Select(p => p.GetCustomAttribute<MoneyAttribute>()?.CodeFrom)
             .Where(n => n is not null)
             .ToHashSet(StringComparer.Ordinal);
@@ -54,8 +54,8 @@ public static class ReflectionDefinitionProvider
 
             // A column starts hidden when marked hidden by default, or when another property's
             // Money attribute names it in CodeFrom and it has no Display attribute.
-            var ordered = (hidden?.HiddenByDefault ?? false)
-                || (hideDefaultsHashSet.Contains(prop.Name) && display == null);
+            var defaultHidden = (hidden?.HiddenByDefault ?? false)
+                || (hiddenCodeFroms.Contains(prop.Name) && display == null);
 
             columns.Add(new SsColumnDefinition
             {
@@ -69,7 +69,7 @@ public static class ReflectionDefinitionProvider
                 FormatString = formatAttr?.FormatString,
                 CurrencyCode = money?.CurrencyCode,
                 CurrencyCodeKey = money?.CodeFrom,
-                Visible = !ordered,
+                Visible = !defaultHidden,
                 Order = display?.Order ?? ++order + 1000,
                 PluginName = plugin?.PluginName,
                 PluginParameters = plugin?.Parameters,

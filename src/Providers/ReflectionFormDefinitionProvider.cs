@@ -6,7 +6,6 @@ using MelnoLia.DynamicForms.Abstractions;
 using MelnoLia.Globalization;
 using DisplayAttribute = MelnoLia.Controls.Attributes.DisplayAttribute;
 using StringLengthAttribute = System.ComponentModel.DataAnnotations.StringLengthAttribute;
-using Numeric = System.Decimal;
 
 namespace MelnoLia.Controls.Providers;
 
@@ -92,8 +91,7 @@ public static class ReflectionFormDefinitionProvider
             // the fallback numbering.
             if (defaultHidden) continue;
 
-            // The name type2 avoids clashing with the type parameter of Build.
-            var (type2, configJson) = MapTypeAndConfig(prop, moneyAttr);
+            var (fieldType, configJson) = MapTypeAndConfig(prop, moneyAttr);
             var required = prop.GetCustomAttribute<RequiredAttribute>() is not null;
 
             fields.Add(new FormFieldDefinitionDto
@@ -105,7 +103,7 @@ public static class ReflectionFormDefinitionProvider
                 LabelResourceKey = displayAttr?.ResourceKey,
                 LabelOverridesJson = null,
                 HelpText = displayAttr?.Description,
-                Type = type2,
+                Type = fieldType,
                 Order = displayAttr?.Order ?? ++orderCounter + 1000,
                 IsRequired = required,
                 ConfigJson = configJson
@@ -132,8 +130,8 @@ public static class ReflectionFormDefinitionProvider
         // Range bounds go through ToString and decimal.TryParse with the current culture. A bound
         // that does not parse, or a double bound outside the decimal range, becomes null instead
         // of throwing.
-        Numeric? min = range is null || !decimal.TryParse(range.Minimum?.ToString(), out var rMin) ? null : rMin;
-        Numeric? max = range is null || !decimal.TryParse(range.Maximum?.ToString(), out var rMax) ? null : rMax;
+        decimal? min = range is null || !decimal.TryParse(range.Minimum?.ToString(), out var rMin) ? null : rMin;
+        decimal? max = range is null || !decimal.TryParse(range.Maximum?.ToString(), out var rMax) ? null : rMax;
 
         // Explicit [Money] attribute (with optional currency / codeFrom).
         if (money is not null)
@@ -182,7 +180,7 @@ public static class ReflectionFormDefinitionProvider
     }
 
     private static bool IsNumeric(Type t)
-        => t == typeof(Numeric) || t == typeof(double) || t == typeof(float)
+        => t == typeof(decimal) || t == typeof(double) || t == typeof(float)
         || t == typeof(int) || t == typeof(long) || t == typeof(short)
         || t == typeof(byte) || t == typeof(uint) || t == typeof(ulong)
         || t == typeof(ushort);
