@@ -87,19 +87,16 @@ public class SsActionButtonBar : ComponentBase
             builder.AddAttribute(10, "class", "ss-action-bar__buttons");
             foreach (var action in _visible)
             {
-                // Each click callback closes over its own copy, so a button always invokes the
-                // action it was rendered for.
-                var captured = action;
                 builder.OpenComponent<RadzenButton>(11);
-                builder.AddComponentParameter(12, "Text", captured.Label);
-                builder.AddComponentParameter(13, "Icon", captured.Icon);
-                builder.AddComponentParameter(14, "ButtonStyle", MapStyle(captured));
+                builder.AddComponentParameter(12, "Text", action.Label);
+                builder.AddComponentParameter(13, "Icon", action.Icon);
+                builder.AddComponentParameter(14, "ButtonStyle", MapStyle(action));
                 builder.AddComponentParameter(15, "Disabled", IsBusy);
                 // Only the clicked button shows a spinner while the host reports busy; every
                 // button is disabled meanwhile.
-                builder.AddComponentParameter(16, "IsBusy", _clickedKey == captured.Key && IsBusy);
+                builder.AddComponentParameter(16, "IsBusy", _clickedKey == action.Key && IsBusy);
                 builder.AddComponentParameter(17, "Click",
-                    EventCallback.Factory.Create<MouseEventArgs>(this, _ => HandleClick(captured)));
+                    EventCallback.Factory.Create<MouseEventArgs>(this, _ => HandleClick(action)));
                 builder.CloseComponent();
             }
             builder.CloseElement();
@@ -166,7 +163,6 @@ public class SsActionButtonBar : ComponentBase
 
     async Task<string?> OpenConfirmAsync(FormCustomActionDto action)
     {
-        var note = string.Empty;
         // An empty prompt falls back to "Confirm: <label>?", e.g. "Confirm: Withdraw?".
         var prompt = string.IsNullOrEmpty(action.ConfirmationPrompt)
             ? $"Confirm: {action.Label}?"
@@ -174,7 +170,7 @@ public class SsActionButtonBar : ComponentBase
         // Any dialog result that is not a string becomes null and counts as a cancel.
         return await Dialogs.OpenAsync<ConfirmDialog>(
             action.Label,
-            new Dictionary<string, object> { ["Prompt"] = prompt, ["NoteValue"] = note, ["ConfirmLabel"] = action.Label },
+            new Dictionary<string, object> { ["Prompt"] = prompt, ["NoteValue"] = string.Empty, ["ConfirmLabel"] = action.Label },
             new DialogOptions { CloseDialogOnOverlayClick = true }) as string;
     }
 }

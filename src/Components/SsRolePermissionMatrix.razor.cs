@@ -145,9 +145,6 @@ public class SsRolePermissionMatrix : ComponentBase
 
             foreach (var permission in _permissions)
             {
-                // Copied into a local so the change lambda captures this permission's key rather
-                // than depending on the loop variable.
-                var permissionKey = permission.Key;
                 builder.OpenElement(44, "td");
                 builder.AddAttribute(45, "class", "ss-rpm__td-cell");
                 builder.AddAttribute(46, Scope);
@@ -156,10 +153,10 @@ public class SsRolePermissionMatrix : ComponentBase
                 // The checkbox reflects the Matrix dictionary only; flipping it does not update
                 // Matrix, so the box stays consistent only if the host patches the dictionary and
                 // re-renders.
-                builder.AddAttribute(49, "checked", IsGranted(role, permissionKey));
+                builder.AddAttribute(49, "checked", IsGranted(role, permission.Key));
                 builder.AddAttribute(50, "disabled", IsReadOnly);
                 builder.AddAttribute(51, "onchange", EventCallback.Factory.Create<ChangeEventArgs>(this,
-                    e => HandleChange(role, permissionKey, (bool)(e.Value ?? false))));
+                    e => HandleChange(role, permission.Key, (bool)(e.Value ?? false))));
                 builder.AddAttribute(52, Scope);
                 builder.CloseElement();
                 builder.CloseElement();
@@ -201,17 +198,16 @@ public class SsRolePermissionMatrix : ComponentBase
             builder.AddAttribute(115, Scope);
             foreach (var permission in _permissions)
             {
-                var permissionKey = permission.Key;
                 builder.OpenElement(116, "label");
                 builder.AddAttribute(117, "class", "ss-rpm__perm-row");
                 builder.AddAttribute(118, Scope);
 
                 builder.OpenElement(119, "input");
                 builder.AddAttribute(120, "type", "checkbox");
-                builder.AddAttribute(121, "checked", IsGranted(role, permissionKey));
+                builder.AddAttribute(121, "checked", IsGranted(role, permission.Key));
                 builder.AddAttribute(122, "disabled", IsReadOnly);
                 builder.AddAttribute(123, "onchange", EventCallback.Factory.Create<ChangeEventArgs>(this,
-                    e => HandleChange(role, permissionKey, (bool)(e.Value ?? false))));
+                    e => HandleChange(role, permission.Key, (bool)(e.Value ?? false))));
                 builder.AddAttribute(124, Scope);
                 builder.CloseElement();
 

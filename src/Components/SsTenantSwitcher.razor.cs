@@ -120,13 +120,11 @@ public class SsTenantSwitcher : ComponentBase
                     // An item is marked active if it matches ActiveAppId or carries IsActive, so
                     // more than one item can show the check mark at once.
                     var isActive = ActiveAppId == membership.AppId || membership.IsActive;
-                    // Local copy so each item's click lambda captures its own app id.
-                    var appId = membership.AppId;
 
                     builder.OpenElement(37, "button");
                     builder.AddAttribute(38, "type", "button");
                     builder.AddAttribute(39, "class", "ss-tsw__item " + (isActive ? "is-active" : ""));
-                    builder.AddAttribute(40, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => HandleSelect(appId)));
+                    builder.AddAttribute(40, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => HandleSelect(membership.AppId)));
                     builder.AddAttribute(41, Scope);
                     builder.AddContent(42, AppIcon(membership.AppIcon, "ss-tsw__icon", 22));
 

@@ -81,10 +81,8 @@ public sealed class SsEnumerableDataSource<TItem> : ISsDataSource<TItem>
             if (target is null) continue;
             var predicate = BuildPredicate(target, rawFilter, issues);
             if (predicate is null) continue;
-            // The getter is copied into a local so that each Where lambda captures its own column.
             // The filters are combined with AND.
-            var get = target.Get;
-            filtered = filtered.Where(item => predicate(get(item)));
+            filtered = filtered.Where(item => predicate(target.Get(item)));
         }
 
         // The sequence is materialized once here, so the predicates run a single time and Count is
@@ -98,10 +96,9 @@ public sealed class SsEnumerableDataSource<TItem> : ISsDataSource<TItem>
             if (rawSort is null) { issues.Add(new SsQueryIssue("", SsQueryPart.Sort, SsQueryIssueKind.UnknownField)); continue; }
             var target = Resolve(rawSort.Key, SsQueryPart.Sort, issues);
             if (target is null) continue;
-            var get = target.Get;
             // Sorting is by the boxed value, so values in one column must be mutually comparable.
             // Null values are ordered by the default comparer.
-            Func<TItem, object?> key = item => get(item);
+            Func<TItem, object?> key = item => target.Get(item);
             // The first valid sort starts the ordering and later ones break ties. Skipped keys
             // don't reset that chain.
             ordered = ordered is null

@@ -576,7 +576,7 @@ namespace MelnoLia.Controls.Components.DynamicList
                 // On a failed load the error panel replaces the adaptive list, so the retry button
                 // is the only way forward.
                 builder.OpenComponent<SsAdaptiveList<TItem>>(60);
-                builder.AddComponentParameter(61, "Items", (IEnumerable<TItem>)_items);
+                builder.AddComponentParameter(61, "Items", _items);
                 builder.AddComponentParameter(62, "IsLoading", _loading);
                 builder.AddComponentParameter(63, "EmptyMessage", EmptyMessage ?? L["Empty"].Value);
                 builder.AddComponentParameter(64, "EmptyIcon", EmptyIcon);
@@ -633,16 +633,15 @@ namespace MelnoLia.Controls.Components.DynamicList
         {
             foreach (var col in VisibleColumns)
             {
-                var captured = col;
                 builder.OpenComponent<RadzenDataGridColumn<TItem>>(0);
-                builder.AddComponentParameter(1, "Property", captured.Key);
-                builder.AddComponentParameter(2, "Title", captured.Label.Resolve(CultureContext.UiCulture, L));
-                builder.AddComponentParameter(3, "Sortable", captured.Sortable && _definition!.Capabilities.AllowSorting);
-                builder.AddComponentParameter(4, "Filterable", captured.Filterable && _definition!.Capabilities.AllowFiltering);
+                builder.AddComponentParameter(1, "Property", col.Key);
+                builder.AddComponentParameter(2, "Title", col.Label.Resolve(CultureContext.UiCulture, L));
+                builder.AddComponentParameter(3, "Sortable", col.Sortable && _definition!.Capabilities.AllowSorting);
+                builder.AddComponentParameter(4, "Filterable", col.Filterable && _definition!.Capabilities.AllowFiltering);
                 // Width is emitted in pixels, for example 180 becomes "180px". A null width lets
                 // the grid size the column.
-                builder.AddComponentParameter(5, "Width", captured.Width.HasValue ? $"{captured.Width}px" : null);
-                builder.AddComponentParameter(6, "Template", (RenderFragment<TItem>)(item => CellFragment(captured, item)));
+                builder.AddComponentParameter(5, "Width", col.Width.HasValue ? $"{col.Width}px" : null);
+                builder.AddComponentParameter(6, "Template", (RenderFragment<TItem>)(item => CellFragment(col, item)));
                 builder.CloseComponent();
             }
             if (RowActions is not null)

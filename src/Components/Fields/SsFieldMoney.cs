@@ -127,7 +127,7 @@ public class SsFieldMoney : ComponentBase, IDisposable
             if (_config.AllowCurrencySelect)
             {
                 builder.OpenComponent<RadzenDropDown<string>>(29);
-                builder.AddComponentParameter(30, "Data", (System.Collections.IEnumerable)_currencyCodes);
+                builder.AddComponentParameter(30, "Data", _currencyCodes);
                 builder.AddComponentParameter(31, "Value", EffectiveCode);
                 builder.AddComponentParameter(32, "ValueChanged", EventCallback.Factory.Create<string>(this, HandleCurrencyChanged));
                 builder.AddComponentParameter(33, "Disabled", IsBusy);
@@ -164,7 +164,7 @@ public class SsFieldMoney : ComponentBase, IDisposable
 
     protected override async Task OnParametersSetAsync()
     {
-        if (!ReferenceEquals(Field, null) && !ReferenceEquals(Field.ConfigJson, _lastConfigJson))
+        if (Field is not null && !ReferenceEquals(Field.ConfigJson, _lastConfigJson))
         {
             _config = SsMoneyConfig.Parse(Field.ConfigJson);
             _lastConfigJson = Field.ConfigJson;
@@ -173,7 +173,7 @@ public class SsFieldMoney : ComponentBase, IDisposable
         if (!ReferenceEquals(Value, _lastValue))
         {
             _amount = string.IsNullOrEmpty(Value) ? (decimal?)null
-                    : decimal.TryParse(Value, System.Globalization.NumberStyles.Number,
+                    : decimal.TryParse(Value, NumberStyles.Number,
                                        CultureInfo.InvariantCulture, out var d) ? d
                     : null;
             _lastValue = Value;

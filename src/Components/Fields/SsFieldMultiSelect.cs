@@ -58,9 +58,9 @@ public class SsFieldMultiSelect : ComponentBase
             builder.AddAttribute(9, "class", "ss-field__input " + (string.IsNullOrEmpty(ValidationError) ? "" : "ss-field__input--invalid"));
 
             builder.OpenComponent<RadzenDropDown<IEnumerable<string>>>(10);
-            builder.AddComponentParameter(11, "Value", (IEnumerable<string>)_selected);
+            builder.AddComponentParameter(11, "Value", _selected);
             builder.AddComponentParameter(12, "ValueChanged", EventCallback.Factory.Create<IEnumerable<string>>(this, HandleValueChanged));
-            builder.AddComponentParameter(13, "Data", (System.Collections.IEnumerable)_config.Options);
+            builder.AddComponentParameter(13, "Data", _config.Options);
             builder.AddComponentParameter(14, "Multiple", true);
             builder.AddComponentParameter(15, "Chips", true);
             builder.AddComponentParameter(16, "AllowClear", true);
@@ -93,7 +93,7 @@ public class SsFieldMultiSelect : ComponentBase
 
     protected override void OnParametersSet()
     {
-        if (!ReferenceEquals(Field, null) && !ReferenceEquals(Field.ConfigJson, _lastConfigJson))
+        if (Field is not null && !ReferenceEquals(Field.ConfigJson, _lastConfigJson))
         {
             _config = SsFieldConfig.Parse<SsFieldSelectConfig>(Field.ConfigJson);
             _lastConfigJson = Field.ConfigJson;

@@ -92,7 +92,7 @@ public class SsFieldNumber : ComponentBase
 
     protected override void OnParametersSet()
     {
-        if (!ReferenceEquals(Field, null) && !ReferenceEquals(Field.ConfigJson, _lastConfigJson))
+        if (Field is not null && !ReferenceEquals(Field.ConfigJson, _lastConfigJson))
         {
             _config = SsFieldConfig.Parse<SsFieldNumberConfig>(Field.ConfigJson);
             _lastConfigJson = Field.ConfigJson;
@@ -102,7 +102,7 @@ public class SsFieldNumber : ComponentBase
         if (!ReferenceEquals(Value, _lastValue))
         {
             _numericValue = string.IsNullOrEmpty(Value) ? (decimal?)null
-                          : decimal.TryParse(Value, System.Globalization.NumberStyles.Number,
+                          : decimal.TryParse(Value, NumberStyles.Number,
                                              CultureInfo.InvariantCulture, out var d) ? d
                           : null;
             _lastValue = Value;

@@ -92,7 +92,7 @@ public class SsFieldRichText : ComponentBase
 
     protected override void OnParametersSet()
     {
-        if (!ReferenceEquals(Field, null) && !ReferenceEquals(Field.ConfigJson, _lastConfigJson))
+        if (Field is not null && !ReferenceEquals(Field.ConfigJson, _lastConfigJson))
         {
             _config = SsFieldConfig.Parse<SsFieldRichTextConfig>(Field.ConfigJson);
             _lastConfigJson = Field.ConfigJson;

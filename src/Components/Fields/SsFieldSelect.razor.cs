@@ -1,4 +1,3 @@
-using System.Collections;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.Extensions.Localization;
@@ -66,7 +65,7 @@ public class SsFieldSelect : ComponentBase
             builder.AddComponentParameter(11, "Value", Value ?? string.Empty);
             builder.AddComponentParameter(12, "ValueChanged", EventCallback.Factory.Create<string>(this, HandleValueChanged));
             // Options are passed untyped; the dropdown reads them as its data source.
-            builder.AddComponentParameter(13, "Data", (IEnumerable)_config.Options);
+            builder.AddComponentParameter(13, "Data", _config.Options);
             builder.AddComponentParameter(14, "Disabled", IsBusy);
             builder.AddComponentParameter(15, "AllowClear", true);
             builder.AddComponentParameter(16, "Placeholder", _config.Placeholder ?? "Select…");
