@@ -64,7 +64,6 @@ public class SsFieldSelect : ComponentBase
             // A null Value is passed to the dropdown as an empty string.
             builder.AddComponentParameter(11, "Value", Value ?? string.Empty);
             builder.AddComponentParameter(12, "ValueChanged", EventCallback.Factory.Create<string>(this, HandleValueChanged));
-            // Options are passed untyped; the dropdown reads them as its data source.
             builder.AddComponentParameter(13, "Data", _config.Options);
             builder.AddComponentParameter(14, "Disabled", IsBusy);
             builder.AddComponentParameter(15, "AllowClear", true);
